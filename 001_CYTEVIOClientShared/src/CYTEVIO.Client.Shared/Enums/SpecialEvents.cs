@@ -1,0 +1,12 @@
+namespace CYTEVIO.Client.Shared.Enums
+{
+    public enum SpecialEvents
+    {
+        None,
+        PlayerReceivesBonusPoints,
+        PlayerGivesCorrectAnswer,
+        Bingo,
+        FalseBingo,
+        JokerPlayed
+    }
+}

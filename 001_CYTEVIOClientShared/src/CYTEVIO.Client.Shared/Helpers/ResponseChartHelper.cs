@@ -1,0 +1,121 @@
+using Microcharts;
+using CYTEVIO.DataTypes;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using SkiaSharp;
+using System.Threading;
+
+namespace CYTEVIO.Client.Shared.Helpers
+{
+    public class ResponseChartHelper
+    {
+        public event EventHandler<Chart> ChartUpdated;
+
+        private Chart _chart;
+        Timer _timer;
+        ResponseSummary _responseSummary;
+
+        private int _percent;
+
+        public Chart Chart
+        {
+            get
+            {
+                if (_chart == null)
+                {
+                    CreateChart();
+                }
+                return _chart;
+            }
+        }
+
+        public int Percent => _percent;
+
+        public void StopUpdating()
+        {
+            _responseSummary = null;
+            _timer?.Change(-1, -1);
+        }
+
+        public void StartUpdating(ResponseSummary responseSummary, int startPercentage = 0)
+        {
+            _responseSummary = responseSummary;
+            if (_responseSummary == null)
+            {
+                return;
+            }
+
+            if (_chart == null)
+            {
+                CreateChart();
+            }
+            InitializeTimer(startPercentage);
+        }
+
+        private void CreateChart()
+        {
+            _chart = new BarChart { LabelTextSize = 40, Entries = new Entry[0] };
+        }
+
+        void InitializeTimer(int startPercentage)
+        {
+            _percent = startPercentage;
+
+            if (_timer == null)
+            {
+                _timer = new Timer(OnTimerAdvanced); 
+            }
+            _timer.Change(0, 15);
+        }
+
+        void OnTimerAdvanced(object state)
+        {
+            if (_responseSummary == null || _chart == null)
+            {
+                return;
+            }
+
+            try
+            {
+                var entries = new List<Entry>();
+                var colors = ColorScheme.ButtonScheme;
+                for (int l = 0; l < _responseSummary.ResponseCountPerAnswer.Length; l++)
+                {
+                    int value = _percent * _responseSummary.ResponseCountPerAnswer[l];
+                    string label = (_responseSummary.Labels != null && l < _responseSummary.Labels.Length && !string.IsNullOrEmpty(_responseSummary.Labels[l])) ? _responseSummary.Labels[l] : Convert.ToChar(65 + l).ToString();
+                    Entry entry = new Entry(value)
+                    {
+                        Label = label,
+                        ValueLabel = (value / 100).ToString(),
+                        Color = label == "-" ? SKColors.LightGray : new SKColor(colors[l].R, colors[l].G, colors[l].B)
+                    };
+                    entries.Add(entry);
+                }
+                if (_responseSummary.ResponseCountPerAnswer.Length > 0)
+                {
+                    _chart.MaxValue = (float)(Math.Ceiling((_responseSummary.ResponseCountPerAnswer.Max() + 4) / 5.0) * 5 * 100);
+                }
+                _chart.Entries = entries.ToArray();
+
+                OnChartUpdated();
+
+                _percent++;
+                if (_percent > 100)
+                {
+                    _timer.Change(-1, -1);
+                    _percent = 100;
+                }
+            }
+            catch
+            {
+                _timer.Change(-1, -1);
+            }
+        }
+
+        private void OnChartUpdated()
+        {
+            ChartUpdated?.Invoke(this, _chart);
+        }
+    }
+}

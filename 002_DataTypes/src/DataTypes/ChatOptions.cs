@@ -1,0 +1,9 @@
+using System;
+
+namespace CYTEVIO.DataTypes
+{
+    [Serializable]
+    public class ChatOptions
+    {
+    }
+}

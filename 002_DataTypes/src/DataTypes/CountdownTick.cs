@@ -1,0 +1,15 @@
+using Newtonsoft.Json;
+using System;
+
+namespace CYTEVIO.DataTypes
+{
+    [Serializable]
+    public class CountdownTick
+    {
+        [JsonProperty("t")]
+        public int TimeLeftMs { get; set; }
+
+        [JsonProperty("p")]
+        public int Points { get; set; }
+    }
+}

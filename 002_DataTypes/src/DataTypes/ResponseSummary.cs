@@ -1,0 +1,8 @@
+namespace CYTEVIO.DataTypes
+{
+    public class ResponseSummary
+    {
+        public int[] ResponseCountPerAnswer { get; set; }
+        public string[] Labels { get; set; }
+    }
+}
