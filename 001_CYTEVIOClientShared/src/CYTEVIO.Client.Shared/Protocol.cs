@@ -220,7 +220,7 @@ namespace CYTEVIO.Client.Shared
             {
                 _connecting = false;
             }
-            ConnectionStateChanged(state.NewState);
+            ConnectionStateChanged((ConnectionState)state.NewState);
             try
             {
                 OnConnectionStateChanged?.Invoke((ConnectionState)state.OldState, (ConnectionState)state.NewState);
@@ -231,7 +231,7 @@ namespace CYTEVIO.Client.Shared
             }
         }
 
-        protected virtual void ConnectionStateChanged(Microsoft.AspNet.SignalR.Client.ConnectionState newState)
+        protected virtual void ConnectionStateChanged(ConnectionState newState)
         {
         }
 
@@ -462,6 +462,7 @@ namespace CYTEVIO.Client.Shared
             Connected = 1,
             Reconnecting = 2,
             Disconnected = 3,
+            Error = 4,
         }
         #endregion Nested Types
 

@@ -263,7 +263,7 @@ namespace CYTEVIO.Client.Shared
                 NickName = Nickname, 
                 ProtocolVersion = 21,
                 Locale = System.Threading.Thread.CurrentThread.CurrentUICulture.Name,
-                ClientType = KeypadRegistration.Client.Keypad
+                ClientType = KeypadRegistration.Client.App
             });
         }
 
@@ -415,7 +415,7 @@ namespace CYTEVIO.Client.Shared
                         throw;
                     }
 
-                    await Task.Delay(_connection.State == ConnectionState.Reconnecting ? 500 : 100);
+                    await Task.Delay(State == ConnectionState.Reconnecting ? 500 : 100);
                 }
             }
         }
@@ -445,7 +445,7 @@ namespace CYTEVIO.Client.Shared
                         throw;
                     }
 
-                    await Task.Delay(_connection.State == ConnectionState.Reconnecting ? 500 : 100);
+                    await Task.Delay(State == ConnectionState.Reconnecting ? 500 : 100);
                 }
             }
         }

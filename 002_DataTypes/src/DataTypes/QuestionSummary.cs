@@ -18,7 +18,13 @@ namespace CYTEVIO.DataTypes
             Letter = 6,
             Text = 7,
             Banner = 8,
-            Legacy = 9
+            Legacy = 9,
+            Keypad = 10,
+            Infinite = 11,
+            TrueFalse = 12,
+            FourOptionsTwoColumns = 13,
+            FourOptionsColourOptions = 14,
+            FourOptionsSafeQuestion = 15
         }
 
         public enum EffectEnum

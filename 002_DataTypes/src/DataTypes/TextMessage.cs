@@ -21,7 +21,10 @@ namespace CYTEVIO.DataTypes
             Registered = 3,
 
             [JsonProperty("jp")]
-            JokerPlayed = 4
+            JokerPlayed = 4,
+
+            [JsonProperty("nt")]
+            Notification = 5
         }
 
         [JsonProperty("p")]

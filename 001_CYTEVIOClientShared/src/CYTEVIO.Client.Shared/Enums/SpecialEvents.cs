@@ -7,6 +7,8 @@ namespace CYTEVIO.Client.Shared.Enums
         PlayerGivesCorrectAnswer,
         Bingo,
         FalseBingo,
-        JokerPlayed
+        JokerPlayed,
+        Wiggle,
+        Fabulous
     }
 }

@@ -1,0 +1,10 @@
+namespace CYTEVIO.DataTypes
+{
+    public class Wager
+    {
+        public enum WagerType
+        {
+            None = 0
+        }
+    }
+}
