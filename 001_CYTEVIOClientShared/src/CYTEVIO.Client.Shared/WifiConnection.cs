@@ -9,7 +9,7 @@ namespace CYTEVIO.Client.Shared
 {
     public abstract class WifiConnection
     {
-        public const int AnnouncePort = 8089;
+        public const int AnnouncePort = 50001;
 
         private CancellationTokenSource _search;
 
