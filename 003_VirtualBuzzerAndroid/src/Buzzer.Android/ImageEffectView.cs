@@ -98,7 +98,7 @@ namespace VirtualBuzzer.Android
             fragmentShader = Shader.MosaicShader;
             break;
 
-          case QuestionSummary.EffectEnum.Pixelate:
+          case QuestionSummary.EffectEnum.Tile:
             fragmentShader = Shader.TileShader;
             break;
 
@@ -106,11 +106,11 @@ namespace VirtualBuzzer.Android
             fragmentShader = Shader.ZoomShader;
             break;
 
-          case QuestionSummary.EffectEnum.Ripple:
+          case QuestionSummary.EffectEnum.Water:
             fragmentShader = Shader.RippleShader;
             break;
 
-          case QuestionSummary.EffectEnum.Spot:
+          case QuestionSummary.EffectEnum.Spotlight:
             {
               var originalBitmap = _bitmap;
               _bitmap = BitmapFactory.DecodeResource(Resources, Resource.Mipmap.lansatec);
@@ -124,11 +124,11 @@ namespace VirtualBuzzer.Android
             fragmentShader = Shader.SpotLightShader;
             break;
 
-          case QuestionSummary.EffectEnum.PuzzleRotation:
-          case QuestionSummary.EffectEnum.PuzzleSwap:
+          case QuestionSummary.EffectEnum.Checker:
+          case QuestionSummary.EffectEnum.Puzzle:
             {
               var originalBitmap = _bitmap;
-              _bitmap = BitmapFactory.DecodeResource(Resources, _effect == QuestionSummary.EffectEnum.PuzzleRotation ? Resource.Drawable.puzzle_half : Resource.Drawable.puzzle2);
+              _bitmap = BitmapFactory.DecodeResource(Resources, _effect == QuestionSummary.EffectEnum.Checker ? Resource.Drawable.puzzle_half : Resource.Drawable.puzzle2);
 
               GL.ActiveTexture(TextureUnit.Texture1);
               _helperTexture = LoadTexture();
@@ -334,7 +334,7 @@ namespace VirtualBuzzer.Android
           break;
         }
 
-        case QuestionSummary.EffectEnum.Pixelate:
+        case QuestionSummary.EffectEnum.Tile:
           {
             var currentValue = (int)(20 * (1 - progress * _revealTimeMultiplier));
             if (currentValue < 1) currentValue = 1;
@@ -342,7 +342,7 @@ namespace VirtualBuzzer.Android
           }
           break;
 
-        case QuestionSummary.EffectEnum.Ripple:
+        case QuestionSummary.EffectEnum.Water:
         {
           progress *= _revealTimeMultiplier;
           if (progress > 1) progress = 1;
@@ -353,9 +353,9 @@ namespace VirtualBuzzer.Android
           break;
         }
 
-        case QuestionSummary.EffectEnum.PuzzleSwap:
-        case QuestionSummary.EffectEnum.PuzzleRotation:
-          progress *= _effect == QuestionSummary.EffectEnum.PuzzleRotation ? 2 : _revealTimeMultiplier;
+        case QuestionSummary.EffectEnum.Puzzle:
+        case QuestionSummary.EffectEnum.Checker:
+          progress *= _effect == QuestionSummary.EffectEnum.Checker ? 2 : _revealTimeMultiplier;
           if (progress > 1) progress = 1;
 
           GL.Uniform1(GL.GetUniformLocation(_program, "progress"), 1 - progress);
@@ -367,7 +367,7 @@ namespace VirtualBuzzer.Android
           GL.ActiveTexture(TextureUnit.Texture0);
           break;
 
-        case QuestionSummary.EffectEnum.Spot:
+        case QuestionSummary.EffectEnum.Spotlight:
           ChangeSpotLightPosition(progress);
 
           GL.ActiveTexture(TextureUnit.Texture1);

@@ -121,7 +121,7 @@ namespace VirtualBuzzer.Android.Helper
              );
         }
 
-        public static ViewPropertyAnimator FadeAndZoomOut(View view, int durationMs = 500, float endScale = 2.25F, int delayMs = 0)
+        public static ViewPropertyAnimator FadeAndZoomOut(this View view, int durationMs = 500, float endScale = 2.25F, int delayMs = 0)
         {
             if (view is null)
             {
@@ -135,7 +135,7 @@ namespace VirtualBuzzer.Android.Helper
             return view.Animate().ScaleX(endScale).ScaleY(endScale).Alpha(0).SetDuration(durationMs);
         }
 
-        public static ViewPropertyAnimator FadeAndZoomIn(View view, int durationMs = 425, float startScale = 5)
+        public static ViewPropertyAnimator FadeAndZoomIn(this View view, int durationMs = 425, float startScale = 5)
         {
             if (view is null)
             {
@@ -167,7 +167,7 @@ namespace VirtualBuzzer.Android.Helper
                                   ScaleX(1).ScaleY(1).Alpha(1).SetDuration(durationMs);
         }
 
-        public static ViewPropertyAnimator FadeIn(View view, int durationMs = 200)
+        public static ViewPropertyAnimator FadeIn(this View view, int durationMs = 200)
         {
             if (view is null)
             {
@@ -306,7 +306,7 @@ namespace VirtualBuzzer.Android.Helper
                 .Start();
         }
 
-        public static void Pulse(View view, float scale)
+        public static void Pulse(this View view, float scale)
         {
             view.ScaleX = view.ScaleY = 1;
 
@@ -334,7 +334,7 @@ namespace VirtualBuzzer.Android.Helper
             view.StartAnimation(rotateAnimation);
         }
 
-        public static void Wiggle(View view, float angle = 8F)
+        public static void Wiggle(this View view, float angle = 8F)
         {
             var interpolator = new global::Android.Views.Animations.LinearInterpolator();
             var rotateAnimation = new global::Android.Views.Animations.RotateAnimation(-angle,

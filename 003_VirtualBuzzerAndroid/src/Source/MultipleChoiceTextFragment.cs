@@ -1,7 +1,7 @@
 using Android.OS;
 using Android.Widget;
 using AndroidX.AppCompat.Content.Res;
-using CYTEVIO.Client.Shared.KeypadProtocol;
+using static CYTEVIO.Client.Shared.KeypadProtocol;
 using System;
 using VirtualBuzzer.Android.Helper;
 
@@ -58,12 +58,12 @@ namespace VirtualBuzzer.Android.Questions
 
         protected override void AddAnswerViews()
         {
-            AddButton(2131362009, KeypadKey.Key1, 2131362175, 2131362337, 2131362338);
-            AddButton(2131362013, KeypadKey.Key2, 2131362178, 2131362344, 2131362345);
-            AddButton(2131362012, KeypadKey.Key3, 2131362177, 2131362342, 2131362343);
-            AddButton(2131362007, KeypadKey.Key4, 2131362174, 2131362335, 2131362336);
-            AddButton(2131362006, KeypadKey.Key5, 2131362173, 2131362333, 2131362334);
-            AddButton(2131362011, KeypadKey.Key6, 2131362176, 2131362340, 2131362341);
+            AddButton(2131362009, KeypadKey.KeyA, 2131362175, 2131362337, 2131362338);
+            AddButton(2131362013, KeypadKey.KeyB, 2131362178, 2131362344, 2131362345);
+            AddButton(2131362012, KeypadKey.KeyC, 2131362177, 2131362342, 2131362343);
+            AddButton(2131362007, KeypadKey.KeyD, 2131362174, 2131362335, 2131362336);
+            AddButton(2131362006, KeypadKey.KeyE, 2131362173, 2131362333, 2131362334);
+            AddButton(2131362011, KeypadKey.KeyF, 2131362176, 2131362340, 2131362341);
         }
 
         private void AddButton(int resourceId, KeypadKey code, int rightAnswerId, int orderId, int correctOrderId)

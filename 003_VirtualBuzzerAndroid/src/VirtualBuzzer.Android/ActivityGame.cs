@@ -11,7 +11,6 @@ using Android.Util;
 using Android.Animation;
 using Android.Graphics;
 using Android.Graphics.Drawables;
-using Android.Media.Audiofx;
 using AndroidHUD;
 using AndroidX.AppCompat.App;
 using AndroidX.Core.Content;
@@ -27,7 +26,6 @@ using ContextThemeWrapper = Android.Views.ContextThemeWrapper;
 using File = System.IO.File;
 using ImportantForAccessibility = Android.Views.ImportantForAccessibility;
 using Math = Java.Lang.Math;
-using MusicPlayer = CYTEVIO.Client.Shared.MusicPlayer;
 using Object = Java.Lang.Object;
 using PopupMenu = Android.Widget.PopupMenu;
 using CYTEVIO.Client.Shared.Helpers;
@@ -291,7 +289,7 @@ namespace VirtualBuzzer.Android
                 {
                     _enableInputOnFirstTimerTick = true;
                 }
-                if (question != null && question.Options.HasFlag(QuestionSummary.OptionsType.HasJokers))
+                if (question != null && question.Options.HasFlag(QuestionSummary.OptionsType.JokersAllowed))
                 {
                     ShowJokerFab();
                 }
@@ -688,7 +686,7 @@ namespace VirtualBuzzer.Android
 
                     if (_jokerFab != null)
                     {
-                        if (questionSummary.Options.HasFlag(QuestionSummary.OptionsType.HasJokers))
+                        if (questionSummary.Options.HasFlag(QuestionSummary.OptionsType.JokersAllowed))
                         {
                             _jokerFab.Alpha = 0F;
                             _jokerFab.Visibility = ViewStates.Visible;
@@ -716,7 +714,7 @@ namespace VirtualBuzzer.Android
             {
                 AndHUD.Shared.Dismiss();
                 _bonusPoints = bonuspoints;
-                PlayLottie(SpecialEvents.Bonus);
+                PlayLottie(SpecialEvents.PlayerReceivesBonusPoints);
             });
         }
 
@@ -725,18 +723,18 @@ namespace VirtualBuzzer.Android
             int animationres = 0;
             switch (animation)
             {
-                case SpecialEvents.Bonus:
+                case SpecialEvents.PlayerReceivesBonusPoints:
                     scale = 1.0f;
                     animationres = Resource.Raw.flamewheel;
                     break;
-                case SpecialEvents.Congrats:
+                case SpecialEvents.PlayerGivesCorrectAnswer:
                     scale = 3.0f;
                     animationres = Resource.Raw.anim_congrats;
                     break;
                 case SpecialEvents.Fabulous:
                     animationres = Resource.Raw.fabulous_failure_flute_blow;
                     break;
-                case SpecialEvents.Jokers:
+                case SpecialEvents.JokerPlayed:
                     animationres = Resource.Raw.lottiejoker;
                     break;
                 case SpecialEvents.Wiggle:
@@ -756,7 +754,7 @@ namespace VirtualBuzzer.Android
 
         public void OnAnimationEnd(Animator animation)
         {
-            if (_event == SpecialEvents.Bonus && _bonusPoints != null)
+            if (_event == SpecialEvents.PlayerReceivesBonusPoints && _bonusPoints != null)
             {
                 var ordinal = _bonusPoints.Rank == 1 ? Resource.String.youarefirst : _bonusPoints.Rank == 2 ? Resource.String.youaresecond : Resource.String.youarethird;
                 var runnerString = string.Format(Resources!.GetString(ordinal), _bonusPoints.Points);
@@ -1337,7 +1335,7 @@ namespace VirtualBuzzer.Android
         {
             Runner.RunWithLogOnUIThread(this, () =>
             {
-                if (newState == Protocol.ConnectionState.Closed)
+                if (newState == Protocol.ConnectionState.Disconnected)
                 {
                     if (_onBackPressed == false)
                     {
@@ -1354,7 +1352,7 @@ namespace VirtualBuzzer.Android
                     return;
                 }
 
-                if (newState == Protocol.ConnectionState.Failed)
+                if (newState == Protocol.ConnectionState.Reconnecting)
                 {
                     _playerName.SetBackgroundColor(Color.Red);
                     _playerNumber.SetBackgroundColor(Color.Red);
@@ -1372,7 +1370,7 @@ namespace VirtualBuzzer.Android
                     _contentGame.Alpha = 0.5f;
                     Window!.AddFlags(WindowManagerFlags.NotTouchable);
                 }
-                if (newState == Protocol.ConnectionState.Open)
+                if (newState == Protocol.ConnectionState.Connected)
                 {
                     _playerNumber.SetBackgroundColor(Game.Protocol.Branding.HeaderBackgroundColor.ToAndroidColor());
                     _playerName.SetBackgroundColor(Game.Protocol.Branding.HeaderBackgroundColor.ToAndroidColor());
@@ -1425,7 +1423,7 @@ namespace VirtualBuzzer.Android
                     {
                         return _tapToAnswerFragment.Value;
                     }
-                case QuestionSummary.InputTypeEnum.FirstLetter:
+                case QuestionSummary.InputTypeEnum.Letter:
                     if (question.HasPictures == false || _tappedToAnswer == true)
                     {
                         return _firstLetterOnly.Value;
@@ -1435,7 +1433,7 @@ namespace VirtualBuzzer.Android
                         return _tapToAnswerFragment.Value;
                     }
 
-                case QuestionSummary.InputTypeEnum.Numeric:
+                case QuestionSummary.InputTypeEnum.Number:
                     if (question.HasPictures == false || _tappedToAnswer == true)
                     {
                         return _numeric.Value;
@@ -1446,7 +1444,7 @@ namespace VirtualBuzzer.Android
                     }
 
 
-                case QuestionSummary.InputTypeEnum.FullAnswer:
+                case QuestionSummary.InputTypeEnum.Text:
                     if (question.HasPictures == false || _tappedToAnswer == true)
                     {
                         return _fullAnswer.Value;
@@ -1753,13 +1751,13 @@ namespace VirtualBuzzer.Android
                 case QuestionSummary.InputTypeEnum.MultipleChoice:
                     newFragment = FindMultipleChoiceFragment(Game.Protocol.CurrentQuestion, true);
                     break;
-                case QuestionSummary.InputTypeEnum.FirstLetter:
+                case QuestionSummary.InputTypeEnum.Letter:
                     newFragment = _firstLetterOnly.Value;
                     break;
-                case QuestionSummary.InputTypeEnum.Numeric:
+                case QuestionSummary.InputTypeEnum.Number:
                     newFragment = _numeric.Value;
                     break;
-                case QuestionSummary.InputTypeEnum.FullAnswer:
+                case QuestionSummary.InputTypeEnum.Text:
                     newFragment = _fullAnswer.Value;
                     break;
             }

@@ -132,6 +132,11 @@ namespace VirtualBuzzer.Android
       }
     }
 
+    private void ReportHTTPException(string pin, HttpRequestException exception)
+    {
+      Toast.MakeText(Activity, string.Format(Resources.GetString(Resource.String.CouldntConnectServer_Specified), pin), ToastLength.Long)?.Show();
+    }
+
     public override void OnSaveInstanceState(Bundle outState)
     {
       try

@@ -6,8 +6,6 @@ using Android.Widget;
 using Android.Graphics;
 using CYTEVIO.DataTypes;
 using VirtualBuzzer.Android.Helper;
-using VirtualBuzzer.Android.Model;
-using VirtualBuzzer.Shared.Model.Question;
 
 namespace VirtualBuzzer.Android.Questions
 {

@@ -3,7 +3,7 @@ using Android.Views;
 using Android.Widget;
 using AndroidX.Fragment.App;
 using Com.Airbnb.Lottie;
-using CYTEVIO.Client.Shared.KeypadProtocol;
+using static CYTEVIO.Client.Shared.KeypadProtocol;
 using System;
 using VirtualBuzzer.Android.Extensions;
 using VirtualBuzzer.Android.Questions;
@@ -102,7 +102,7 @@ namespace VirtualBuzzer.Android.Questions
 				{
 					PauseShader(true);
 				}
-				await GameActivity.Game.Protocol.Buzz(KeypadKey.DeviceOne);
+				await GameActivity.Game.Protocol.Buzz(KeypadKey.KeyA);
 			}
 			catch (Exception e)
 			{
@@ -223,7 +223,7 @@ namespace VirtualBuzzer.Android.Questions
 
 		public override void AnimateIn(int delayMs)
 		{
-			AnimatorHelper.SlideIn(_buzzerImage, 500, startDelay: delayMs);
+			AnimatorHelper.SlideIn(_buzzerImage, 500, delayMs: delayMs);
 		}
 
 		protected override void SetLockoutState(LockoutState state)

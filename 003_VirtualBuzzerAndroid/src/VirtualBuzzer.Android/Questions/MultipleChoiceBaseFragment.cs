@@ -191,7 +191,7 @@ namespace VirtualBuzzer.Android.Questions
                     excludedAnswerViews.Add(_answerButtonDict[KeypadKeyFromString(c)]);
                 }
             }
-            else if (_keyCode != KeypadKey.Unknown)
+            else if (_keyCode != KeypadKey.KeyUnknown)
             {
                 excludedAnswerViews.Add(_answerButtonDict[_keyCode]);
             }
@@ -386,7 +386,7 @@ namespace VirtualBuzzer.Android.Questions
 
                     foreach (KeypadKey code in RightAnswer)
                     {
-                        if (code != KeypadKey.Unknown)
+                        if (code != KeypadKey.KeyUnknown)
                         {
                             global::Android.Views.View answerView = _answerButtonDict[code];
                             ImageView answerStateImageView = _answerStateImage[answerView];
@@ -397,7 +397,7 @@ namespace VirtualBuzzer.Android.Questions
                         }
                     }
 
-                    if (_keyCode != KeypadKey.Unknown && !RightAnswer.Contains(_keyCode))
+                    if (_keyCode != KeypadKey.KeyUnknown && !RightAnswer.Contains(_keyCode))
                     {
                         global::Android.Views.View answerView = _answerButtonDict[_keyCode];
                         ImageView answerStateImageView = _answerStateImage[answerView];
@@ -789,13 +789,13 @@ namespace VirtualBuzzer.Android.Questions
         {
             switch (keyCode)
             {
-                case Keycode.Num1: return KeypadKey.One;
-                case Keycode.Num2: return KeypadKey.Two;
-                case Keycode.Num3: return KeypadKey.Three;
-                case Keycode.Num4: return KeypadKey.Four;
-                case Keycode.Num5: return KeypadKey.Five;
-                case Keycode.Num6: return KeypadKey.Six;
-                default: return KeypadKey.Unknown;
+                case Keycode.Num1: return KeypadKey.KeyA;
+                case Keycode.Num2: return KeypadKey.KeyB;
+                case Keycode.Num3: return KeypadKey.KeyC;
+                case Keycode.Num4: return KeypadKey.KeyD;
+                case Keycode.Num5: return KeypadKey.KeyE;
+                case Keycode.Num6: return KeypadKey.KeyF;
+                default: return KeypadKey.KeyUnknown;
             }
         }
 

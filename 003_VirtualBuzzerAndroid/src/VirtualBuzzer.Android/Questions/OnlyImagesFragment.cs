@@ -6,7 +6,7 @@ using VirtualBuzzer.Android.Extensions;
 using VirtualBuzzer.Android.Helper;
 using VirtualBuzzer.Android.Questions;
 using CYTEVIO.Client.Shared.Helpers;
-using CYTEVIO.Client.Shared.KeypadProtocol;
+using static CYTEVIO.Client.Shared.KeypadProtocol;
 using CYTEVIO.DataTypes;
 using Logger = VirtualBuzzer.Android.Helper.Logger;
 using AndroidX.Fragment.App;
@@ -17,12 +17,12 @@ namespace VirtualBuzzer.Android.Questions
 	{
 		protected override void AddAnswerViews()
 		{
-			AddImageButton(Resource.Id.optImageCanvasA, KeypadKey.Key1, Resource.Id.optImageCanvasACorrectIndicator, Resource.Id.orderIndicatorA, Resource.Id.correctOrderIndicatorA);
-			AddImageButton(Resource.Id.optImageCanvasF, KeypadKey.Key2, Resource.Id.optImageCanvasFCorrectIndicator, Resource.Id.orderIndicatorF, Resource.Id.correctOrderIndicatorF);
-			AddImageButton(Resource.Id.optImageCanvasE, KeypadKey.Key3, Resource.Id.optImageCanvasECorrectIndicator, Resource.Id.orderIndicatorE, Resource.Id.correctOrderIndicatorE);
-			AddImageButton(Resource.Id.optImageCanvasB, KeypadKey.Key4, Resource.Id.optImageCanvasBCorrectIndicator, Resource.Id.orderIndicatorB, Resource.Id.correctOrderIndicatorB);
-			AddImageButton(Resource.Id.optImageCanvasC, KeypadKey.Key5, Resource.Id.optImageCanvasCCorrectIndicator, Resource.Id.orderIndicatorC, Resource.Id.correctOrderIndicatorC);
-			AddImageButton(Resource.Id.optImageCanvasD, KeypadKey.Key6, Resource.Id.optImageCanvasDCorrectIndicator, Resource.Id.orderIndicatorD, Resource.Id.correctOrderIndicatorD);
+			AddImageButton(Resource.Id.optImageCanvasA, KeypadKey.KeyA, Resource.Id.optImageCanvasACorrectIndicator, Resource.Id.orderIndicatorA, Resource.Id.correctOrderIndicatorA);
+			AddImageButton(Resource.Id.optImageCanvasF, KeypadKey.KeyB, Resource.Id.optImageCanvasFCorrectIndicator, Resource.Id.orderIndicatorF, Resource.Id.correctOrderIndicatorF);
+			AddImageButton(Resource.Id.optImageCanvasE, KeypadKey.KeyC, Resource.Id.optImageCanvasECorrectIndicator, Resource.Id.orderIndicatorE, Resource.Id.correctOrderIndicatorE);
+			AddImageButton(Resource.Id.optImageCanvasB, KeypadKey.KeyD, Resource.Id.optImageCanvasBCorrectIndicator, Resource.Id.orderIndicatorB, Resource.Id.correctOrderIndicatorB);
+			AddImageButton(Resource.Id.optImageCanvasC, KeypadKey.KeyE, Resource.Id.optImageCanvasCCorrectIndicator, Resource.Id.orderIndicatorC, Resource.Id.correctOrderIndicatorC);
+			AddImageButton(Resource.Id.optImageCanvasD, KeypadKey.KeyF, Resource.Id.optImageCanvasDCorrectIndicator, Resource.Id.orderIndicatorD, Resource.Id.correctOrderIndicatorD);
 		}
 
 		protected override int GetCheckmarkResource()

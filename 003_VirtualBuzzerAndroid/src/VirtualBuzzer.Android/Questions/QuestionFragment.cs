@@ -4,7 +4,7 @@ using Android.OS;
 using Android.Runtime;
 using Android.Views;
 using CYTEVIO.Client.Shared.Enums;
-using CYTEVIO.Client.Shared.KeypadProtocol;
+using static CYTEVIO.Client.Shared.KeypadProtocol;
 using CYTEVIO.DataTypes;
 using VirtualBuzzer.Android.Helper;
 
@@ -121,25 +121,25 @@ namespace VirtualBuzzer.Android.Questions
 				switch (answer.Answer[i])
 				{
 					case 'A':
-						RightAnswer[i] = KeypadKey.Key1;
+						RightAnswer[i] = KeypadKey.KeyA;
 						break;
 					case 'B':
-						RightAnswer[i] = KeypadKey.Key2;
+						RightAnswer[i] = KeypadKey.KeyB;
 						break;
 					case 'C':
-						RightAnswer[i] = KeypadKey.Key3;
+						RightAnswer[i] = KeypadKey.KeyC;
 						break;
 					case 'D':
-						RightAnswer[i] = KeypadKey.Key4;
+						RightAnswer[i] = KeypadKey.KeyD;
 						break;
 					case 'E':
-						RightAnswer[i] = KeypadKey.Key5;
+						RightAnswer[i] = KeypadKey.KeyE;
 						break;
 					case 'F':
-						RightAnswer[i] = KeypadKey.Key6;
+						RightAnswer[i] = KeypadKey.KeyF;
 						break;
 					default:
-						RightAnswer[i] = KeypadKey.None;
+						RightAnswer[i] = KeypadKey.KeyUnknown;
 						break;
 				}
 			}
@@ -204,7 +204,7 @@ namespace VirtualBuzzer.Android.Questions
 		{
 			if (View != null)
 			{
-				AnimatorHelper.SlideIn(View, 500, startDelay: 0);
+				AnimatorHelper.SlideIn(View, 500, delayMs: 0);
 			}
 		}
 
@@ -215,7 +215,7 @@ namespace VirtualBuzzer.Android.Questions
 
 		public void CelebrateRightAnswer()
 		{
-			(MainActivity.Current as GameActivity)?.PlayLottie(SpecialEvents.Celebrate, 1f);
+			(MainActivity.Current as GameActivity)?.PlayLottie(SpecialEvents.PlayerGivesCorrectAnswer, 1f);
 		}
 	}
 }

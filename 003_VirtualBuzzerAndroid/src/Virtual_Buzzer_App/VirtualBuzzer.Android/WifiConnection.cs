@@ -3,7 +3,6 @@ using Android.Net.Wifi;
 using Android.Runtime;
 using Android.Widget;
 using AndroidHUD;
-using Java.Net;
 using CYTEVIO.Client.Shared;
 using CYTEVIO.Client.Shared.Helpers;
 using CYTEVIO.DataTypes;

@@ -13,7 +13,6 @@ using Com.Tomergoldst.Tooltips;
 using CYTEVIO.Client.Shared.Helpers;
 using VirtualBuzzer.Android.Extensions;
 using VirtualBuzzer.Android.Helper;
-using VirtualBuzzer.Shared.Questions;
 using Object = Java.Lang.Object;
 
 namespace VirtualBuzzer.Android.Questions

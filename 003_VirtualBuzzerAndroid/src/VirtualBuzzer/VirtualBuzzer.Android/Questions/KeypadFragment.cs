@@ -2,7 +2,7 @@ using System;
 using Android.OS;
 using Android.Views;
 using Android.Widget;
-using CYTEVIO.Client.Shared.KeypadProtocol;
+using static CYTEVIO.Client.Shared.KeypadProtocol;
 using VirtualBuzzer.Android.Helper;
 
 namespace VirtualBuzzer.Android.Questions
@@ -42,7 +42,7 @@ namespace VirtualBuzzer.Android.Questions
 
             _buttonHand.Click += (sender, args) =>
             {
-                Send(sender, KeypadKey.Key8);
+                Send(sender, KeypadKey.KeyFF);
                 try
                 {
                     Xamarin.Essentials.Vibration.Vibrate(100);
@@ -50,12 +50,12 @@ namespace VirtualBuzzer.Android.Questions
                 catch { }
             };
 
-            _buttons[0].Click += (sender, args) => { Send(sender, KeypadKey.Key1); };
-            _buttons[1].Click += (sender, args) => { Send(sender, KeypadKey.Key2); };
-            _buttons[2].Click += (sender, args) => { Send(sender, KeypadKey.Key3); };
-            _buttons[3].Click += (sender, args) => { Send(sender, KeypadKey.Key4); };
-            _buttons[4].Click += (sender, args) => { Send(sender, KeypadKey.Key5); };
-            _buttons[5].Click += (sender, args) => { Send(sender, KeypadKey.Key6); };
+            _buttons[0].Click += (sender, args) => { Send(sender, KeypadKey.KeyA); };
+            _buttons[1].Click += (sender, args) => { Send(sender, KeypadKey.KeyB); };
+            _buttons[2].Click += (sender, args) => { Send(sender, KeypadKey.KeyC); };
+            _buttons[3].Click += (sender, args) => { Send(sender, KeypadKey.KeyD); };
+            _buttons[4].Click += (sender, args) => { Send(sender, KeypadKey.KeyE); };
+            _buttons[5].Click += (sender, args) => { Send(sender, KeypadKey.KeyF); };
 
             base.OnViewCreated(view, savedInstanceState);
         }

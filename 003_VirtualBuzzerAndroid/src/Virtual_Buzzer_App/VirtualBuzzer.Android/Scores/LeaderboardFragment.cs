@@ -10,7 +10,6 @@ using VirtualBuzzer.Android.Extensions;
 namespace VirtualBuzzer.Android.Scores;
 
 using global::Android.Content;
-using CYTEVIO.Client.Shared.Models;
 using System;
 using System.Threading.Tasks;
 

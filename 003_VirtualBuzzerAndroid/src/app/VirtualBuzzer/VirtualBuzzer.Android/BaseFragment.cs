@@ -1,7 +1,6 @@
 using System;
 using Android.Content;
 using Android.Content.PM;
-using Android.Hardware.Fingerprints;
 using Android.Media;
 using Android.OS;
 using AndroidHUD;

@@ -24,14 +24,14 @@ namespace VirtualBuzzer.Android
     {
         static readonly Dictionary<MessageType, int> MessageMap = new Dictionary<MessageType, int>
         {
-            { MessageType.DetectServer, Resource.String.detecting_server },
-            { MessageType.Connecting, Resource.String.connecting},
-            { MessageType.ConnectedInvalidPin, Resource.String.invalid_pin },
-            { MessageType.ConnectionTimeout, Resource.String.connectiontimeout },
-            { MessageType.NeedPin, Resource.String.need_pin_on_first_connection },
-            { MessageType.Connected, Resource.String.connected },
-            { MessageType.Ready, Resource.String.ready },
-            { MessageType.AlreadyConnected, Resource.String.pin_used },
+            { MessageType.MsgNickInUse, Resource.String.nick_in_use },
+            { MessageType.MsgConnectingTo, Resource.String.connecting},
+            { MessageType.MsgInvalidPin, Resource.String.invalid_pin },
+            { MessageType.MsgFailedToConnect, Resource.String.failed_to_connect },
+            { MessageType.MsgNoMoreSlots, Resource.String.no_more_slots },
+            { MessageType.MsgTooManyAttempts, Resource.String.too_many_attempts },
+            { MessageType.MsgOldServer, Resource.String.old_server },
+            { MessageType.MsgStillConnecting, Resource.String.still_connecting },
         };
 
         string[] _groups;

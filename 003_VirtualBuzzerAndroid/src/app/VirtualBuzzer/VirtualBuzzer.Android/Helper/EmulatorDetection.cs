@@ -2,8 +2,6 @@ using System;
 using Android.Content;
 using Android.Media;
 using Android.OS;
-using Android.Provider;
-using Android.Telephony;
 using AndroidHUD;
 
 namespace VirtualBuzzer.Android

@@ -14,7 +14,6 @@ using Result = Android.App.Result;
 using Fragment = AndroidX.Fragment.App.Fragment;
 using Sentry;
 using VirtualBuzzer.Android.Helper;
-using CYTEVIO.Client.Shared.Helper;
 using Android.Content.PM;
 using Plugin.StoreReview;
 using AndroidHUD;

@@ -343,11 +343,11 @@ namespace VirtualBuzzer.Android.Bingo
                         AnimatorHelper.FadeIn(_imageCells[index]);
                     }
 
-                    activity?.PlayLottie(SpecialEvents.Balloons, 1f);
+                    activity?.PlayLottie(SpecialEvents.Bingo, 1f);
                     _mediaPlayer?.Start();
                 } else
                 {
-                    activity?.PlayLottie(SpecialEvents.HeavySparkle, 1f);
+                    activity?.PlayLottie(SpecialEvents.FalseBingo, 1f);
                     _mediaPlayerFalse?.Start();
                 }
             });

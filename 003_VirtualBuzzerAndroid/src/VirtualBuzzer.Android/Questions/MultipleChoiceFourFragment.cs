@@ -1,0 +1,13 @@
+using Android.OS;
+using Android.Views;
+
+namespace VirtualBuzzer.Android.Questions
+{
+	public class MultipleChoiceFourFragment : MultipleChoiceTextFragment
+	{
+		public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
+		{
+			return inflater.Inflate(Resource.Layout.layout_multiple_choice_four, container, false);
+		}
+	}
+}
