@@ -86,7 +86,8 @@ namespace VirtualBuzzer.Android
           return;
         }
 
-        url = CYTEVIO.DataTypes.PinCode.UrlFromServerCode(CYTEVIO.DataTypes.PinCode.Decode(pin));
+        url = Activity.GetPreferences(global::Android.Content.FileCreationMode.Private).GetString("ServerUrl", string.Empty);
+        if (string.IsNullOrEmpty(url)) url = CYTEVIO.DataTypes.PinCode.UrlFromServerCode(CYTEVIO.DataTypes.PinCode.Decode(pin));
         if (string.IsNullOrEmpty(url))
         {
           using (var client = new WebClient())
