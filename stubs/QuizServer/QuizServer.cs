@@ -92,6 +92,7 @@ public class QuizServer : IDisposable
         _app.Run(Handle);
         _app.StartAsync().GetAwaiter().GetResult();
         Url = _app.Urls.First().TrimEnd('/');
+        _options.Port = new Uri(Url).Port;
         if (_options.Announce != null)
         {
             var target = IPEndPoint.Parse(_options.Announce);

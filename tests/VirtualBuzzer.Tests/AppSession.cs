@@ -74,6 +74,7 @@ namespace VirtualBuzzer.Tests
 
         public void Dispose()
         {
+            VirtualBuzzer.Android.GameActivity.Game.Protocol?.Close();
             Device.Stop();
             Server.Dispose();
             Directory.Delete(DataDir, true);

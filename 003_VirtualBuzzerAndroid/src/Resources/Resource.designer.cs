@@ -411,13 +411,15 @@ namespace VirtualBuzzer.Android
 		public partial class Raw
 		{
 			public const int anim_congrats = 0x7f100000;
-			public const int bell = 0x7f100001;
-			public const int fabulous_failure_flute_blow = 0x7f100002;
-			public const int flamewheel = 0x7f100003;
-			public const int lottiejoker = 0x7f100004;
-			public const int pulse_animation = 0x7f100005;
-			public const int sfx_hint = 0x7f100006;
-			public const int wiggle = 0x7f100007;
+			public const int balloons = 0x7f100001;
+			public const int bell = 0x7f100002;
+			public const int fabulous_failure_flute_blow = 0x7f100003;
+			public const int flamewheel = 0x7f100004;
+			public const int heavy_sparkle = 0x7f100005;
+			public const int lottiejoker = 0x7f100006;
+			public const int pulse_animation = 0x7f100007;
+			public const int sfx_hint = 0x7f100008;
+			public const int wiggle = 0x7f100009;
 		}
 
 		public partial class String

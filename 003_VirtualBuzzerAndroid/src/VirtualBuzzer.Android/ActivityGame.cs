@@ -187,7 +187,7 @@ namespace VirtualBuzzer.Android
             _jokerFab.Alpha = 0;
             _jokerFab.Visibility = ViewStates.Gone;
 
-            if (Game.Protocol.HasJokers)
+            if (_jokerFab != null)
             {
                 _jokerFab.BackgroundTintList = global::Android.Content.Res.ColorStateList.ValueOf(new global::Android.Graphics.Color(80, 43, 212));
                 _jokerFab.Click += (s, e) => {
@@ -739,6 +739,12 @@ namespace VirtualBuzzer.Android
                     break;
                 case SpecialEvents.Wiggle:
                     animationres = Resource.Raw.wiggle;
+                    break;
+                case SpecialEvents.Bingo:
+                    animationres = Resource.Raw.balloons;
+                    break;
+                case SpecialEvents.FalseBingo:
+                    animationres = Resource.Raw.heavy_sparkle;
                     break;
             }
             _event = animation;
@@ -1704,6 +1710,10 @@ namespace VirtualBuzzer.Android
 
         private void Protocol_OnClose()
         {
+            if (Game.Protocol.State == Protocol.ConnectionState.Connected)
+            {
+                Runner.DelayAsync(1000, () => AndHUD.Shared.ShowError(MainActivity.Main, MainActivity.Main!.Resources!.GetString(Resource.String.connectionterminated), MaskType.None, TimeSpan.FromSeconds(5)));
+            }
             RunOnUiThread(() =>
             {
                 UnhookKeypadProtocol();

@@ -190,7 +190,7 @@ namespace Android.StandIn
 		View Find(string target)
 		{
 			var text = target.Length > 1 && target.StartsWith("\"") && target.EndsWith("\"") ? target[1..^1] : null;
-			var found = All(TopWindow.DecorView).Where(v => text != null ? v is TextView t && t.Text == text : ResourceTable.NameOrNull(v.Id) == target).ToList();
+			var found = All(TopWindow.DecorView).Where(v => text != null ? v is TextView t && (t.Text == text || t is EditText && t.Hint == text) : ResourceTable.NameOrNull(v.Id) == target).ToList();
 			return found.FirstOrDefault(v => v.IsShown) ?? found.FirstOrDefault() ?? throw new ArgumentException("no view " + target);
 		}
 
@@ -229,7 +229,7 @@ namespace Android.StandIn
 		public string Key(string name) => UiThread.Invoke(() =>
 		{
 			var code = Enum.Parse<Keycode>(name, true);
-			if (Focus is EditText e && e.IsShown && e.Enabled)
+			if (Focus is EditText e && e.IsShown && e.Enabled && e.Window == TopWindow)
 			{
 				if (code == Keycode.Enter) e.OnEditorAction(e.ImeOptions == ImeAction.Next ? ImeAction.Next : ImeAction.Done);
 				else if (code == Keycode.Del) e.Text = e.Text.Length > 0 ? e.Text[..^1] : "";

@@ -39,7 +39,7 @@ namespace Android.StandIn
 				{
 					case "screen": return d.Screen();
 					case "tap": result = d.Tap(Rest(1)); break;
-					case "type": result = d.Type(Arg(1), parts.Length > 2 ? parts[2] : ""); break;
+					case "type": var target = Rest(1).StartsWith('"') ? Rest(1)[..(Rest(1).IndexOf('"', 1) + 1)] : Arg(1); result = d.Type(target, Rest(1)[target.Length..].Trim()); break;
 					case "ime": result = d.Ime(Arg(1), Arg(2)); break;
 					case "key": result = d.Key(Arg(1)); break;
 					case "back": result = d.Back(); break;
