@@ -74,8 +74,8 @@ namespace VirtualBuzzer.Tests
 
         public void Dispose()
         {
-            VirtualBuzzer.Android.GameActivity.Game.Protocol?.Close();
             Device.Stop();
+            VirtualBuzzer.Android.GameActivity.Game.Protocol?.Close();
             Server.Dispose();
             Directory.Delete(DataDir, true);
         }
