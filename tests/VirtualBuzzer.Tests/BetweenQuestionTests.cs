@@ -78,9 +78,7 @@ namespace VirtualBuzzer.Tests
             var png = Convert.ToBase64String(SKImage.FromBitmap(bitmap).Encode(SKEncodedImageFormat.Png, 100).ToArray());
             app.Send("LoadPromotion {\"id\":\"" + png + "\",\"dt\":10}");
             app.Send("ShowPromotion");
-            app.WaitScreen("content_fullscreen", "promotionImage ImageView image bitmap 8x8");
-            var image = ((global::Android.App.Activity)app.Device.TopActivity).FindViewById<global::Android.Views.View>(VirtualBuzzer.Android.Resource.Id.promotionImage);
-            Assert.Equal("#FF142C8C", image.Background.ToString());
+            app.WaitScreen("content_fullscreen", "promotionImage ImageView image bitmap 8x8 background #142C8C");
         }
 
         [Fact]

@@ -3,9 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Threading;
-using Color = Android.Graphics.Color;
 using Activity = Android.App.Activity;
-using Android.Graphics.Drawables;
 using Android.StandIn;
 using Android.Views;
 using Android.Widget;
@@ -34,15 +32,14 @@ namespace VirtualBuzzer.Tests
             Ask(app, 1, "\"it\":4,\"qt\":\"Capital?\",\"a\":[\"Rome\",\"Paris\"]");
             app.WaitScreen("Button \"Paris\"\n");
             app.Server.Dispose();
-            app.WaitScreen("playerNumber TextView \"!\"", "playerName TextView \"Disconnected\"");
-            Assert.Equal((Color.Red, 0.5f), OnTop(a => (((ColorDrawable)a.FindViewById(Resource.Id.playerName).Background).Color, a.FindViewById(Resource.Id.contentGame).Alpha)));
+            app.WaitScreen("playerNumber TextView \"!\"", "playerName TextView \"Disconnected\"", "background #FF0000\n", "contentGame FrameLayout alpha 0.5\n");
             Assert.Equal("refused: the window takes no touches", app.Device.Tap("\"Paris\""));
             Ask(app, 2, "\"it\":4,\"qt\":\"Largest?\",\"a\":[\"Sun\",\"Moon\"]");
             app.Server.Start();
             app.Server.WaitFor("<- Reregister 12345");
             app.Server.WaitFor("<- GetCurrentQuestion");
             app.WaitScreen("playerNumber TextView \"1\"", "playerName TextView \"Bob\"", "Largest?", "Button \"Moon\"\n");
-            Assert.NotEqual(Color.Red, OnTop(a => ((ColorDrawable)a.FindViewById(Resource.Id.playerName).Background).Color));
+            Assert.DoesNotContain("#FF0000", app.Screen());
             Assert.Equal("ok", app.Device.Tap("\"Moon\""));
             app.Server.WaitFor("<- Buzz 1 B");
         }
@@ -117,7 +114,7 @@ namespace VirtualBuzzer.Tests
                     break;
                 case "bingo":
                     app.Send("LoadBingoCard {\"Patterns\":[1],\"CardUrl\":\"card.json\",\"PatternIndex\":0,\"ConfirmClaim\":false}");
-                    app.WaitScreen("\"W24\"", "image ic_star_white_18dp\n");
+                    app.WaitScreen("\"W24\"", "image ic_star_white_18dp background ");
                     app.Do("tap \"W3\"");
                     break;
             }

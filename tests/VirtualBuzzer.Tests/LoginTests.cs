@@ -189,6 +189,13 @@ namespace VirtualBuzzer.Tests
             app.Restart();
             app.Do("menu nav_settings");
             app.WaitScreen("CheckBoxKeepScreenOn CheckBox [ ]", "CheckBoxForcePortrait CheckBox [x]", "CheckBoxSoundEffects CheckBox [ ]");
+            app.Do("back");
+            app.JoinByPin();
+            app.Do("rotate");
+            Assert.Contains("== GameActivity\n", app.Screen());
+            app.Do("back");
+            app.Do("dialog positive");
+            app.WaitScreen("== MainActivity");
             app.Do("menu nav_terms");
             app.WaitScreen("webview WebView page file:///android_asset/buzzer_terms_and_conditions.html");
             app.Do("menu nav_privacy");

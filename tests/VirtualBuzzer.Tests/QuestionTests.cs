@@ -3,15 +3,9 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading;
-using Android.StandIn;
-using CYTEVIO.Client.Shared.Helpers;
 using SkiaSharp;
-using VirtualBuzzer.Android;
 using VirtualBuzzer.Stubs;
 using Xunit;
-using TextView = Android.Widget.TextView;
-using View = Android.Views.View;
-using ViewGroup = Android.Views.ViewGroup;
 
 namespace VirtualBuzzer.Tests
 {
@@ -76,26 +70,12 @@ namespace VirtualBuzzer.Tests
             }
         }
 
-        static T Read<T>(int viewId, Func<View, T> read) => UiThread.Invoke(() => read(MainActivity.Current.FindViewById(viewId)));
-
-        static void UntilRead<T>(int viewId, Func<View, T> read, T expected)
-        {
-            var watch = Stopwatch.StartNew();
-            while (!Equals(Read(viewId, read), expected))
-            {
-                Assert.True(watch.ElapsedMilliseconds < 5000, "never read " + expected);
-                Thread.Sleep(50);
-            }
-        }
-
         [Fact]
         public void G1_header_waiting_screen_and_branding()
         {
             var files = Files(1, "{\"HeaderBackgroundColor\":{\"R\":200,\"G\":0,\"B\":0,\"A\":255},\"HeaderTextColor\":{\"R\":255,\"G\":255,\"B\":0,\"A\":255},\"WelcomeImageUrl\":\"p0.png\"}");
             using var app = Join(new QuizServerOptions { Files = files, Branding = Path.Combine(files, "branding.json") });
-            Until(app, "playerNumber TextView \"1\"", "welcomeImageView ImageView image bitmap 4x4");
-            Assert.Equal("#FFC80000", Read(Resource.Id.playerName, v => v.Background.ToString()));
-            Assert.Equal(unchecked((int)0xFFFFFF00), Read(Resource.Id.playerNumber, v => ((TextView)v).CurrentTextColor));
+            Until(app, "playerNumber TextView \"1\" color #FFFF00 background #C80000", "welcomeImageView ImageView image bitmap 4x4");
 
             app.Send("UpdateKeypad {\"Name\":\"Alice\",\"Keypad\":7,\"Group\":\"Red\"}");
             Until(app, "playerNumber TextView \"7\"", "playerName TextView \"Alice - Red\"");
@@ -172,8 +152,7 @@ namespace VirtualBuzzer.Tests
             Until(app, "answer_button_two Button \"Paris\"\n");
             app.Do("tap \"Paris\"");
             app.Server.WaitFor("<- Buzz 1 B");
-            UntilRead(Resource.Id.answer_button_one, v => v.Alpha, 0.3f);
-            Assert.Equal(1f, Read(Resource.Id.answer_button_two, v => v.Alpha));
+            Assert.Contains("answer_button_two Button \"Paris\"\n", Until(app, "answer_button_one Button \"Rome\" alpha 0.3\n"));
 
             Assert.Equal("ok", app.Do("tap \"Oslo\"").Split('\n')[1]);
             app.Server.WaitFor("<- Buzz 1 C");
@@ -275,7 +254,7 @@ namespace VirtualBuzzer.Tests
             app.Do("tap fullanswer_submit");
             app.Server.WaitFor("<- BuzzWithText 1 Paris|Rome");
             Reveal(app, id, "Paris|Oslo", false, "0");
-            UntilRead(Resource.Id.text_container, v => string.Join(" ", Enumerable.Range(0, 2).Select(i => ((TextView)((ViewGroup)v).GetChildAt(i)).CurrentTextColor)), $"{ColorHelper.CorrectColor.PackedRgba} {ColorHelper.IncorrectColor.PackedRgba}");
+            Until(app, "EditText \"Paris\" disabled color #7DC242\n", "EditText \"Rome\" disabled color #E8232F struck\n");
         }
 
         [Fact]

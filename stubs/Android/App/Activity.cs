@@ -24,7 +24,7 @@ namespace Android.App
 		public View CurrentFocus => Device.Current.Focus is View v && v.Window == window ? v : null;
 		public bool IsFinishing { get; internal set; }
 		public bool HasWindowFocus => state == 4 && Device.Current.TopWindow == window;
-		public ScreenOrientation RequestedOrientation { get; set; }
+		public ScreenOrientation RequestedOrientation { get; set; } = ScreenOrientation.Unspecified;
 		public Application Application => Device.Current.Application;
 		internal FragmentManager Fragments => fragments ??= new FragmentManager(this, null);
 
@@ -65,7 +65,7 @@ namespace Android.App
 	{
 		public string Label { get; set; }
 		public string Theme { get; set; }
-		public ScreenOrientation ScreenOrientation { get; set; }
+		public ScreenOrientation ScreenOrientation { get; set; } = ScreenOrientation.Unspecified;
 		public SoftInput WindowSoftInputMode { get; set; }
 		public LaunchMode LaunchMode { get; set; }
 	}

@@ -1,6 +1,7 @@
 // Stand-in for the Android device itself: activity stack, windows, screen dump and the finger/keys the shell drives.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -9,6 +10,8 @@ using System.Threading;
 using System.Xml.Linq;
 using Android.App;
 using Android.Content;
+using Android.Content.PM;
+using Android.Graphics.Drawables;
 using Android.OS;
 using Android.Util;
 using Android.Views;
@@ -16,6 +19,7 @@ using Android.Views.InputMethods;
 using Android.Widget;
 using AndroidX.DrawerLayout.Widget;
 using Google.Android.Material.Navigation;
+using PaintFlags = Android.Graphics.PaintFlags;
 
 namespace Android.StandIn
 {
@@ -141,7 +145,8 @@ namespace Android.StandIn
 		{
 			var sb = new StringBuilder();
 			var top = activities.LastOrDefault();
-			sb.AppendLine("== " + (top == null ? "(no activity)" : top.GetType().Name + (Landscape ? " (landscape)" : "")));
+			sb.AppendLine("== " + (top == null ? "(no activity)" : top.GetType().Name + (Landscape && !PortraitLocked(top) ? " (landscape)" : "")
+				+ ((top.Window.Flags & WindowManagerFlags.KeepScreenOn) != 0 ? " keep-screen-on" : "")));
 			if (top != null) Dump(top.Window.DecorView, 1, sb);
 			foreach (var w in Windows.Where(w => w.DecorView.Visibility == ViewStates.Visible))
 			{
@@ -172,12 +177,21 @@ namespace Android.StandIn
 				if (!v.Enabled) sb.Append(" disabled");
 				if (v.Selected) sb.Append(" selected");
 				if (v.Alpha == 0) sb.Append(" transparent");
+				if (v is TextView { TextColorSet: true } t) sb.Append(" color ").Append(Hex(t.CurrentTextColor));
+				if (v.Background is ColorDrawable c) sb.Append(" background ").Append(Hex(c.Color));
+				if (v is TextView s && (s.PaintFlags & PaintFlags.StrikeThruText) != 0) sb.Append(" struck");
+				if (v.Alpha > 0 && v.Alpha < 1) sb.Append(" alpha ").Append(v.Alpha.ToString("0.##", CultureInfo.InvariantCulture));
 				sb.AppendLine();
 				depth++;
 			}
 			if (v is ViewGroup g)
 				for (var i = 0; i < g.ChildCount; i++) Dump(g.GetChildAt(i), depth, sb);
 		}
+
+		static string Hex(int argb) => (uint)argb >> 24 == 255 ? $"#{argb & 0xFFFFFF:X6}" : $"#{argb:X8}";
+
+		static bool PortraitLocked(Activity a) =>
+			a.RequestedOrientation == ScreenOrientation.Portrait || a.GetType().GetCustomAttribute<ActivityAttribute>()?.ScreenOrientation == ScreenOrientation.Portrait;
 
 		static IEnumerable<View> All(View v)
 		{
@@ -258,6 +272,7 @@ namespace Android.StandIn
 		public string Rotate() => UiThread.Invoke(() =>
 		{
 			var a = activities.Last();
+			if (PortraitLocked(a)) return "ok";
 			var saved = new Bundle();
 			a.PerformPause();
 			a.PerformSave(saved);

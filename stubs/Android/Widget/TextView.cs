@@ -39,7 +39,9 @@ namespace Android.Widget
 		public event EventHandler<TextChangedEventArgs> TextChanged;
 		public event EventHandler<EditorActionEventArgs> EditorAction;
 
-		public void SetTextColor(Color color) => CurrentTextColor = color;
+		internal bool TextColorSet { get; private set; }
+
+		public void SetTextColor(Color color) { CurrentTextColor = color; TextColorSet = true; }
 		public void SetTextSize(ComplexUnitType unit, float size) => TextSize = unit == ComplexUnitType.Px ? size / Device.Current.Metrics.ScaledDensity : size;
 		public void SetTypeface(Typeface tf, TypefaceStyle style) => Typeface = tf;
 		public void SetMaxLines(int maxLines) { }
