@@ -64,6 +64,9 @@ public class QuizServer : IDisposable
     Timer _announcer;
     UdpClient _udp;
     QuestionSummary _current;
+    int[] _hidden;
+    KeypadSettings _settings;
+    LoadBingoCardRequest _bingo;
     Jingles _jingles;
     int _connectionCount, _messageId;
 
@@ -134,7 +137,25 @@ public class QuizServer : IDisposable
             {
                 case "LoadQuestion":
                     _current = args[0].ToObject<QuestionSummary>();
+                    _hidden = null;
                     args[0] = JToken.FromObject(_current);
+                    break;
+                case "HideAnswers":
+                    if (_current?.Identity == args[0].ToObject<Guid>())
+                    {
+                        _hidden = args[1].ToObject<int[]>();
+                    }
+                    break;
+                case "UpdateKeypadSettings":
+                    _settings = args[0].ToObject<KeypadSettings>();
+                    break;
+                case "LoadBingoCard":
+                    var bingo = args[0].ToObject<LoadBingoCardRequest>();
+                    if (string.IsNullOrEmpty(bingo.CardUrl))
+                    {
+                        bingo.CardUrl = _bingo?.CardUrl;
+                    }
+                    _bingo = bingo;
                     break;
                 case "SelectJingle":
                     lock (_jingleHolders)
@@ -145,6 +166,7 @@ public class QuizServer : IDisposable
                     break;
                 case "RestartQuiz":
                     _current = null;
+                    _hidden = null;
                     break;
             }
         }
@@ -415,7 +437,11 @@ public class QuizServer : IDisposable
             player.Ticket = r.Ticket;
             player.Group = r.Group;
             c.Keypad = player.Keypad;
-            var package = JObject.FromObject(new KeypadWelcomePackage { Token = player.Token, AssignedKeypad = player.Keypad, CurrentQuestion = _current });
+            var package = JObject.FromObject(new KeypadWelcomePackage
+            {
+                Token = player.Token, AssignedKeypad = player.Keypad, CurrentQuestion = _current, HiddenAnswers = _hidden, Settings = _settings,
+                BingoCardUrl = _bingo?.CardUrl, BingoPatterns = _bingo?.Patterns, BingoPatternIndex = _bingo?.PatternIndex ?? 0, ConfirmBingoClaim = _bingo?.ConfirmClaim ?? false
+            });
             if (_branding != null)
             {
                 package["Branding"] = _branding;

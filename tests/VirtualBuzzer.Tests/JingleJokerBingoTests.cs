@@ -44,8 +44,8 @@ namespace VirtualBuzzer.Tests
         public void G19_joker_chosen_in_the_popup_is_played()
         {
             using var app = new AppSession();
-            app.JoinByPin();
             app.Send("UpdateKeypadSettings {\"jk\":[{\"n\":\"double\",\"dn\":\"Double points\",\"a\":1},{\"n\":\"fifty\",\"dn\":\"50/50\",\"a\":2}]}");
+            app.JoinByPin();
             app.Send("LoadQuestion {\"id\":\"11111111-1111-1111-1111-111111111111\",\"n\":1,\"tq\":3,\"qt\":\"Capital?\",\"a\":[\"Rome\",\"Paris\"],\"ct\":20,\"o\":8}");
             app.Send("BeginQuestion \"11111111-1111-1111-1111-111111111111\"");
             app.WaitScreen("\"Capital?\"", "jokerBar FloatingActionButton");
@@ -70,6 +70,10 @@ namespace VirtualBuzzer.Tests
             app.WaitScreen("rank_value");
             app.Send("HideIntermediateScore");
             var card = app.WaitScreen("v_a1 ImageView image", "v_b1 ImageView image").Split("rank_value").Last();
+            Assert.DoesNotContain("v_e1", card);
+            app.Restart();
+            app.JoinByPin();
+            card = app.WaitScreen("v_a1 ImageView image", "v_b1 ImageView image").Split("== GameActivity").Last();
             Assert.DoesNotContain("v_e1", card);
             app.Send("LoadQuestion {\"id\":\"22222222-2222-2222-2222-222222222222\",\"qt\":\"Where is the Eiffel tower?\",\"ib\":true}");
             app.Send("BeginQuestion \"22222222-2222-2222-2222-222222222222\"");

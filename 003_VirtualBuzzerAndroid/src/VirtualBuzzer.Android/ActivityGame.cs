@@ -187,7 +187,7 @@ namespace VirtualBuzzer.Android
             _jokerFab.Alpha = 0;
             _jokerFab.Visibility = ViewStates.Gone;
 
-            if (_jokerFab != null)
+            if (Game.Protocol.HasJokers)
             {
                 _jokerFab.BackgroundTintList = global::Android.Content.Res.ColorStateList.ValueOf(new global::Android.Graphics.Color(80, 43, 212));
                 _jokerFab.Click += (s, e) => {
