@@ -146,6 +146,8 @@ namespace VirtualBuzzer.Tests
         [Fact]
         public void L6_join_over_wifi_by_the_announcement_or_the_hidden_ip_field()
         {
+            // Made before the app, so that it goes after the app: a connection left reconnecting would drop a later test's game.
+            using var server = new QuizServer(new QuizServerOptions { Port = 8080, Announce = null });
             using var app = new AppSession();
             app.Do("type EditText_Playername Bob");
             app.WaitScreen(WifiFound, "toast: A quiz was found on your WiFi network");
@@ -168,7 +170,6 @@ namespace VirtualBuzzer.Tests
             var screen = app.Screen();
             Assert.Contains("tvIpAdress EditText", screen);
             Assert.DoesNotContain("layoutQRCodeButtons", screen);
-            using var server = new QuizServer(new QuizServerOptions { Port = 8080, Announce = null });
             server.Start();
             app.Do("type tvIpAdress 127.0.0.1");
             app.WaitScreen("toast: A quiz was found on your WiFi network");
