@@ -76,9 +76,11 @@ namespace VirtualBuzzer.Tests
             app.Send("Registered \"tok\" 1");
             Refused("The quiz server is too old for this app");
             app.Server.WaitFor("- connection 1 closed");
+            // The server sees the close before the app has done with it; joining again goes after that.
+            System.Threading.SpinWait.SpinUntil(() => VirtualBuzzer.Android.GameActivity.Game.Protocol.Nickname == null, 5000);
             app.Do("type pincode 12345");
-            app.Do("tap login");
-            app.Do("tap login");
+            // Both taps in one turn of the UI thread, so the second always comes while the first is still connecting.
+            global::Android.StandIn.UiThread.Invoke(() => app.Device.Tap("login") + app.Device.Tap("login"));
             app.WaitScreen("toast: Still connecting, please wait", "== GameActivity");
             app.Do("back");
             app.Do("dialog positive");
