@@ -227,7 +227,13 @@ public class QuizServer : IDisposable
     {
         var query = context.Request.Query;
         var path = context.Request.Path.Value ?? "";
-        _connections.TryGetValue(query["connectionToken"].ToString(), out var c);
+        var token = query["connectionToken"].ToString();
+        _connections.TryGetValue(token, out var c);
+        if (c == null && token.Length > 0 && path.EndsWith("/reconnect"))
+        {
+            // SignalR checks a token's signature, not a list: a keypad from before this server started reconnects too.
+            c = _connections.GetOrAdd(token, t => new Connection { Id = Interlocked.Increment(ref _connectionCount).ToString(), Token = t });
+        }
         switch (path.StartsWith("/signalr/") ? path.Substring(9).TrimEnd('/') : "")
         {
             case "negotiate":
