@@ -61,6 +61,16 @@ namespace VirtualBuzzer.Tests
             app.WaitScreen("== GameActivity");
             app.Send("Close");
             app.WaitScreen("== MainActivity", "-- hud \"The quiz ended the connection\"");
+            // leaving while the connection is down ends it: the server, back again, sees no reconnect
+            app.Do("tap login");
+            app.WaitScreen("== GameActivity");
+            app.Server.Dispose();
+            app.WaitScreen("playerName TextView \"Disconnected\"");
+            app.Do("back");
+            app.Do("dialog positive");
+            app.WaitScreen("== MainActivity", "pincode EditText");
+            app.Server.Start();
+            Assert.Throws<System.TimeoutException>(() => app.Server.WaitFor("~ connection", 6000));
         }
 
         // The texts, pictures, enabled and alpha of the game's content (question input or full-screen content) on the top activity.

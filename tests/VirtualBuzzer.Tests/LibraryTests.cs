@@ -53,6 +53,15 @@ namespace VirtualBuzzer.Tests
         }
 
         [Fact]
+        public void ColorHelper_saturation_keeps_the_hue()
+        {
+            foreach (var color in new[] { UniColor.FromRgba(0, 200, 0, 255), UniColor.FromRgba(0, 0, 200, 255), UniColor.FromRgba(200, 0, 100, 255) })
+            {
+                Assert.Equal(color, ColorHelper.SetSaturation(color, 1));
+            }
+        }
+
+        [Fact]
         public void NumberPad_builds_a_number()
         {
             var pad = new NumberPad(4);

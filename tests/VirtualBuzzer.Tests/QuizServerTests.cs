@@ -14,7 +14,13 @@ namespace VirtualBuzzer.Tests
         private static readonly TimeSpan Wait = TimeSpan.FromSeconds(10);
         private readonly string _branding = Path.GetTempFileName();
         private readonly QuizServer _server;
-        private readonly KeypadProtocol _keypad = new KeypadProtocol();
+        private readonly Keypad _keypad = new Keypad();
+
+        // A keypad whose connection can be made to drop.
+        private class Keypad : KeypadProtocol
+        {
+            public void Drop() => _connection.Stop();
+        }
         private readonly Guid _questionId = Guid.NewGuid();
 
         public QuizServerTests()
@@ -70,6 +76,15 @@ namespace VirtualBuzzer.Tests
             Assert.Equal("Capital of France?", (await begun.Task.WaitAsync(Wait)).QuestionText);
             await _keypad.Buzz(KeypadKey.KeyB);
             _server.WaitFor("<- Buzz 1 B");
+        }
+
+        [Fact]
+        public async Task Q3_a_dropped_connection_is_started_again_and_registers_again()
+        {
+            await Register();
+            _keypad.Drop();
+            _server.WaitFor("<- Reregister 12345");
+            Assert.Equal(Protocol.ConnectionState.Connected, _keypad.State);
         }
 
         [Fact]

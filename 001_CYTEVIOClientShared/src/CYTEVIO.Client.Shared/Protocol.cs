@@ -268,7 +268,7 @@ namespace CYTEVIO.Client.Shared
         {
             try
             {
-                if (_connection != null)
+                if (_connection != null && _shuttingDown)
                 {
                     _connection.Error -= HubConnection_Error;
                     _connection.ConnectionSlow -= _connection_ConnectionSlow;
@@ -433,7 +433,7 @@ namespace CYTEVIO.Client.Shared
                 try
                 {
                     // Give it a very short moment to stop gracefully
-                    if (_connection.State == Microsoft.AspNet.SignalR.Client.ConnectionState.Connected)
+                    if (_connection.State != Microsoft.AspNet.SignalR.Client.ConnectionState.Disconnected)
                         _connection.Stop(new TimeSpan(1000L));
                 }
                 catch

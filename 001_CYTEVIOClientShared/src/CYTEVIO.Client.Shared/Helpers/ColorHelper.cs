@@ -343,7 +343,7 @@ public static class ColorHelper
             }
             else
             {
-                double t3 = h / 6.0;
+                double t3 = h;
                 if (l < 0.5)
                 {
                     temp2 = l * (1 + sl);
@@ -413,7 +413,7 @@ public static class ColorHelper
                 else if (Math.Abs(b - v) < 0.001f)
                     h = 4.0f + (r - g) / vm;
             }
-            hsl.H = h;
+            hsl.H = (h < 0 ? h + 6.0f : h) / 6.0f;
             hsl.L = l;
             hsl.S = s;
 
