@@ -1,6 +1,8 @@
 using System.IO;
 using System.Linq;
+using Android.StandIn;
 using Newtonsoft.Json.Linq;
+using VirtualBuzzer.Android;
 using VirtualBuzzer.Stubs;
 using Xunit;
 
@@ -98,6 +100,15 @@ namespace VirtualBuzzer.Tests
             app.WaitScreen("-- tooltip \"You are excluded from this bingo round\"");
             app.Send("ValidateBingoClaim {\"Cells\":[]}");
             Assert.DoesNotContain("log: sound", app.WaitScreen("animation heavy_sparkle playing"));
+            // a claim made as the connection falls fails; once back, the claim can be made again
+            app.Do("tap tb_a1");
+            app.Server.Dispose();
+            app.WaitScreen("playerName TextView \"Disconnected\"");
+            UiThread.Invoke(() => Device.Current.TopActivity.FindViewById(Resource.Id.BingoClaimButton).PerformClick());
+            app.Server.Start();
+            app.WaitScreen("playerName TextView \"Bob\"");
+            app.Do("tap BingoClaimButton");
+            app.Server.WaitFor("<- ClaimBingo ");
         }
 
         static AppSession BingoSession(bool soundsOff = false)

@@ -1,4 +1,8 @@
 using System;
+using System.Diagnostics;
+using System.Threading;
+using Android.StandIn;
+using VirtualBuzzer.Android;
 using VirtualBuzzer.Stubs;
 using Xunit;
 
@@ -37,6 +41,8 @@ namespace VirtualBuzzer.Tests
         public void L3_join_by_pin_opens_the_game_screen()
         {
             using var app = new AppSession();
+            app.WaitScreen("topShine ImageView transparent");
+            var shine = UiThread.Invoke(() => Device.Current.TopActivity.FindViewById(Resource.Id.topShine));
             app.Do("type EditText_Playername Bob");
             app.Do("tap ButtonPin");
             app.Do("tap back");
@@ -55,6 +61,10 @@ namespace VirtualBuzzer.Tests
             app.Do("tap login");
             app.WaitScreen("-- hud \"Connecting…\"", "== GameActivity", "playerNumber TextView \"1\"", "playerName TextView \"Bob\"");
             app.Server.WaitFor("<- Register {\"p\":\"12345\"");
+            // the first login screen's pulse stopped with its view: its last pulse came to rest
+            var watch = Stopwatch.StartNew();
+            while (UiThread.Invoke(() => shine.ScaleX) != 2 && watch.ElapsedMilliseconds < 6000) Thread.Sleep(100);
+            Assert.Equal(2, UiThread.Invoke(() => shine.ScaleX));
         }
 
         [Fact]

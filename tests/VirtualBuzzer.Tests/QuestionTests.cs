@@ -206,8 +206,14 @@ namespace VirtualBuzzer.Tests
             Reveal(app, id, "ABC", false);
             Until(app, "answer_correct_order_one TextView \"1\"", "answer_correct_order_two TextView \"2\"", "answer_correct_order_three TextView \"3\"");
 
-            id = Ask(app, "\"it\":4,\"qt\":\"Which two?\",\"a\":[\"X\",\"Y\",\"Z\"],\"imr\":true,\"ca\":2");
+            id = Ask(app, "\"it\":4,\"qt\":\"Which two?\",\"a\":[\"X\",\"Y\",\"Z\"],\"imr\":true,\"ca\":2,\"cra\":true");
             Until(app, "answer_button_three Button \"Z\"\n");
+            app.Do("tap \"X\"");
+            app.Do("tap \"Y\"");
+            app.Do("tap SubmitButton");
+            app.Server.WaitFor("<- BuzzWithText 1 AB");
+            Thread.Sleep(500); // the answer counts as sent once the server has answered the call
+            app.Do("tap ClearButton");
             app.Do("tap \"X\"");
             app.Do("tap \"Z\"");
             Until(app, "answer_state_one ImageView image checkmark\n", "answer_state_three ImageView image checkmark\n", "answer_button_two Button \"Y\" disabled");
@@ -255,6 +261,12 @@ namespace VirtualBuzzer.Tests
             app.Server.WaitFor("<- BuzzWithText 1 Paris|Rome");
             Reveal(app, id, "Paris|Oslo", false, "0");
             Until(app, "EditText \"Paris\" disabled color #7DC242\n", "EditText \"Rome\" disabled color #E8232F struck\n");
+
+            Ask(app, "\"it\":7,\"qt\":\"Two capitals?\",\"ca\":2");
+            Until(app, "EditText \"\" hint \"Answer 2\"");
+            app.Do("type \"Answer 2\" Rome");
+            app.Do("tap fullanswer_submit");
+            app.Server.WaitFor("<- BuzzWithText 1 |Rome");
         }
 
         [Fact]

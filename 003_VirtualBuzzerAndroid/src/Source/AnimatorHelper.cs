@@ -398,6 +398,10 @@ namespace VirtualBuzzer.Android.Helper
 
             void PulseAndRepeat()
             {
+                if (!imageView.IsAttachedToWindow)
+                {
+                    return;
+                }
                 AnimatePulse(imageView);
                 handler.PostDelayed(PulseAndRepeat, 4000L);
             }

@@ -46,6 +46,7 @@ namespace Android.Views
 		public int MeasuredWidth { get; private set; }
 		public Android.Views.Animations.Animation Animation { get; private set; }
 		public IBinder WindowToken => Window;
+		public bool IsAttachedToWindow => Window != null;
 		public bool IsShown => Visibility == ViewStates.Visible && (Parent is View p ? p.IsShown : Window != null);
 		internal Window Window => Parent is View p ? p.Window : ownWindow;
 		internal Window ownWindow;

@@ -137,6 +137,7 @@ namespace VirtualBuzzer.Android.Questions
 
                     _orderedResponse = string.Empty;
                     _multiResponse = string.Empty;
+                    _submitted = false;
                     _submitButton.Enabled = false;
                     _clearButton.Enabled = false;
 

@@ -109,7 +109,7 @@ namespace VirtualBuzzer.Android.Questions
             for (var i = 0; i < _editTextContainer.ChildCount; ++i)
             {
                 var editText = (EditText)_editTextContainer.GetChildAt(i);
-                if (!string.IsNullOrEmpty(text))
+                if (i > 0)
                 {
                     text += "|";
                 }
@@ -155,7 +155,7 @@ namespace VirtualBuzzer.Android.Questions
             editText.ShowSoftInputOnFocus = true;
             editText.TextChanged += delegate (object sender, TextChangedEventArgs eventArgs)
             {
-                _submit.Enabled = !string.IsNullOrEmpty(GetText());
+                _submit.Enabled = !string.IsNullOrEmpty(GetText().Trim('|'));
             };
             editText.Click += delegate (object sender, EventArgs eventArgs)
             {

@@ -311,6 +311,7 @@ namespace VirtualBuzzer.Android.Bingo
             }
             catch (Exception ex)
             {
+                _pendingBingo = false;
                 ReportException(ex);
             }
         }
@@ -621,7 +622,7 @@ namespace VirtualBuzzer.Android.Bingo
                     }
                     else
                     {
-                        foreach (var tb in _textCells) { tb.SetTextSize(global::Android.Util.ComplexUnitType.Px, maxSize); }
+                        foreach (var tb in _textCells) { tb.SetTextSize(global::Android.Util.ComplexUnitType.Sp, maxSize); }
                     }
                 }
                 catch
