@@ -15,13 +15,13 @@ namespace VirtualBuzzer.Tests
         private readonly string _branding = Path.GetTempFileName();
         private readonly QuizServer _server;
         private readonly Keypad _keypad = new Keypad();
+        private readonly Guid _questionId = Guid.NewGuid();
 
         // A keypad whose connection can be made to drop.
         private class Keypad : KeypadProtocol
         {
             public void Drop() => _connection.Stop();
         }
-        private readonly Guid _questionId = Guid.NewGuid();
 
         public QuizServerTests()
         {
