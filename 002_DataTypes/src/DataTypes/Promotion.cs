@@ -10,7 +10,7 @@ namespace CYTEVIO.DataTypes
         public byte[] ImageData { get; set; }
 
         [JsonProperty("vd")]
-        public byte[] VidoData { get; set; }
+        public byte[] VideoData { get; set; }
 
         [JsonProperty("h")]
         public string Header { get; set; }
