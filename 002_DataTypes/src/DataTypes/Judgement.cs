@@ -14,7 +14,7 @@ namespace CYTEVIO.DataTypes
         public Guid Identity { get; set; }
 
         [JsonProperty("j")]
-        public System.Collections.Generic.Dictionary<int, bool> DeviceJudgement { get; set; }
+        public Dictionary<int, bool> DeviceJudgement { get; set; }
 
         [JsonProperty("cf")]
         public Dictionary<int, string> DeviceCorrectFields { get; set; }
