@@ -24,20 +24,20 @@ namespace CYTEVIO.DataTypes
             if (pin < 10000)
                 throw new ArgumentException();
             StringBuilder sb = new StringBuilder(pin.ToString());
-            int diff = int.Parse(sb[1].ToString()) + serverId;
-            if (diff > 9)
-                diff -= 10;
-            sb[3] = diff.ToString()[0];
+            int serverDigit = int.Parse(sb[1].ToString()) + serverId;
+            if (serverDigit > 9)
+                serverDigit -= 10;
+            sb[3] = serverDigit.ToString()[0];
             return sb.ToString();            
         }
 
         public static int Decode(string pin)
         {
-            int diff1 = int.Parse(pin[1].ToString());
-            int diff2 = int.Parse(pin[3].ToString());
-            if (diff2 < diff1)
-                diff2 += 10;
-            return diff2 - diff1;
+            int baseDigit = int.Parse(pin[1].ToString());
+            int serverDigit = int.Parse(pin[3].ToString());
+            if (serverDigit < baseDigit)
+                serverDigit += 10;
+            return serverDigit - baseDigit;
         }
 
         public static string UrlFromServerCode(int code)
