@@ -261,7 +261,7 @@ namespace CYTEVIO.Client.Shared
                 Pin = Pin, 
                 UserId = UserId,
                 NickName = Nickname, 
-                ProtocolVersion = 21,
+                ProtocolVersion = Protocol.ProtocolVersion,
                 Locale = System.Threading.Thread.CurrentThread.CurrentUICulture.Name,
                 ClientType = KeypadRegistration.Client.App
             });
