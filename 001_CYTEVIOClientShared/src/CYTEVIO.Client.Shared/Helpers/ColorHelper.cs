@@ -216,7 +216,7 @@ public static class ColorHelper
 
         public static int GetNewColor(int c1, int c2, int mergeFactor)
         {
-            return (int)Math.Round((double)c1 * (double)mergeFactor / 255.0 + (double)c2 * (1 - (double)mergeFactor / 255.0));
+            return (int)Math.Round((double)c1 * mergeFactor / 255.0 + c2 * (1 - mergeFactor / 255.0));
         }
 
         public static UniColor MergeColors(UniColor begin, UniColor end, int mergeFactor)
@@ -365,7 +365,7 @@ public static class ColorHelper
                 b = (byte)Math.Round(tempb * 255.0);
             }
 
-            return UniColor.FromRgba(r, g, b, (byte)255);
+            return UniColor.FromRgba(r, g, b, 255);
         }
 
         private static double ColorCalc(double c, double t1, double t2)
