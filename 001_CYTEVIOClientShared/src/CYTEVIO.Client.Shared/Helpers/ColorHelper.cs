@@ -343,7 +343,6 @@ public static class ColorHelper
             }
             else
             {
-                double t3 = h;
                 if (l < 0.5)
                 {
                     temp2 = l * (1 + sl);
@@ -353,9 +352,9 @@ public static class ColorHelper
                     temp2 = (l + sl) - (l * sl);
                 }
                 temp1 = 2.0 * l - temp2;
-                tempr = t3 + 1.0 / 3.0;
-                tempg = t3;
-                tempb = t3 - 1.0 / 3.0;
+                tempr = h + 1.0 / 3.0;
+                tempg = h;
+                tempb = h - 1.0 / 3.0;
                 tempr = ColorCalc(tempr, temp1, temp2);
                 tempg = ColorCalc(tempg, temp1, temp2);
                 tempb = ColorCalc(tempb, temp1, temp2);
