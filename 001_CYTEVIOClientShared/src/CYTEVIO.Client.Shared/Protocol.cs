@@ -295,11 +295,11 @@ namespace CYTEVIO.Client.Shared
             }
         }
 
-        private void HubConnection_Error(Exception obj)
+        private void HubConnection_Error(Exception error)
         {
             try
             {
-                OnError?.Invoke(obj);
+                OnError?.Invoke(error);
             }
             catch
             {
