@@ -80,15 +80,15 @@ namespace CYTEVIO.Client.Shared.Helpers
             {
                 var entries = new List<Entry>();
                 var colors = ColorScheme.ButtonScheme;
-                for (int l = 0; l < _responseSummary.ResponseCountPerAnswer.Length; l++)
+                for (int i = 0; i < _responseSummary.ResponseCountPerAnswer.Length; i++)
                 {
-                    int value = _percent * _responseSummary.ResponseCountPerAnswer[l];
-                    string label = (_responseSummary.Labels != null && l < _responseSummary.Labels.Length && !string.IsNullOrEmpty(_responseSummary.Labels[l])) ? _responseSummary.Labels[l] : Convert.ToChar(65 + l).ToString();
+                    int value = _percent * _responseSummary.ResponseCountPerAnswer[i];
+                    string label = (_responseSummary.Labels != null && i < _responseSummary.Labels.Length && !string.IsNullOrEmpty(_responseSummary.Labels[i])) ? _responseSummary.Labels[i] : Convert.ToChar(65 + i).ToString();
                     Entry entry = new Entry(value)
                     {
                         Label = label,
                         ValueLabel = (value / 100).ToString(),
-                        Color = label == "-" ? SKColors.LightGray : new SKColor(colors[l].R, colors[l].G, colors[l].B)
+                        Color = label == "-" ? SKColors.LightGray : new SKColor(colors[i].R, colors[i].G, colors[i].B)
                     };
                     entries.Add(entry);
                 }
