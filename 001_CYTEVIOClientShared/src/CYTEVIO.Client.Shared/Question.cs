@@ -107,9 +107,9 @@ namespace CYTEVIO.Client.Shared
 
                         for (int i = 0; i < indexString.Length; i++)
                         {
-                            var char_answer = Convert.ToChar(i + 65);
+                            var answerLetter = Convert.ToChar(i + 65);
 
-                            var correctIndex = indexString.IndexOf(char_answer) + 1;
+                            var correctIndex = indexString.IndexOf(answerLetter) + 1;
 
                             if (correctIndex > 0)
                             {
