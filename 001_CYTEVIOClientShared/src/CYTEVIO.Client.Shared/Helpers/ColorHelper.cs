@@ -216,7 +216,7 @@ public static class ColorHelper
 
         public static int GetNewColor(int c1, int c2, int mergeFactor)
         {
-            return (int)Math.Round((double)c1 * (double)mergeFactor / 255.0 + (double)c2 * (1 - (double)mergeFactor / 255.0));
+            return (int)Math.Round((double)c1 * mergeFactor / 255.0 + c2 * (1 - mergeFactor / 255.0));
         }
 
         public static UniColor MergeColors(UniColor begin, UniColor end, int mergeFactor)
@@ -343,7 +343,6 @@ public static class ColorHelper
             }
             else
             {
-                double t3 = h;
                 if (l < 0.5)
                 {
                     temp2 = l * (1 + sl);
@@ -353,9 +352,9 @@ public static class ColorHelper
                     temp2 = (l + sl) - (l * sl);
                 }
                 temp1 = 2.0 * l - temp2;
-                tempr = t3 + 1.0 / 3.0;
-                tempg = t3;
-                tempb = t3 - 1.0 / 3.0;
+                tempr = h + 1.0 / 3.0;
+                tempg = h;
+                tempb = h - 1.0 / 3.0;
                 tempr = ColorCalc(tempr, temp1, temp2);
                 tempg = ColorCalc(tempg, temp1, temp2);
                 tempb = ColorCalc(tempb, temp1, temp2);
@@ -365,7 +364,7 @@ public static class ColorHelper
                 b = (byte)Math.Round(tempb * 255.0);
             }
 
-            return UniColor.FromRgba(r, g, b, (byte)255);
+            return UniColor.FromRgba(r, g, b, 255);
         }
 
         private static double ColorCalc(double c, double t1, double t2)
