@@ -570,17 +570,17 @@ namespace CYTEVIO.Client.Shared
                 _currentPointsValue = tick.Points;
             }
             // only apply countdown time if it has decreased
-            if (tick.TimeLeftMs < _currentCountdownTimeSec)
+            if (tick.TimeLeftSec < _currentCountdownTimeSec)
             {
-                _currentCountdownTimeSec = tick.TimeLeftMs;
+                _currentCountdownTimeSec = tick.TimeLeftSec;
             }
             // start the timer is not running
-            if (tick.TimeLeftMs > 0 && !_timerRunning)
+            if (tick.TimeLeftSec > 0 && !_timerRunning)
             {
                 StartCountdownTimer();
             }
             // stop timer if time left has drained
-            if (tick.TimeLeftMs <= 0 && _timerRunning)
+            if (tick.TimeLeftSec <= 0 && _timerRunning)
             {
                 StopCountdownTimer();
             }

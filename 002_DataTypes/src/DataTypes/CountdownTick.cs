@@ -7,7 +7,7 @@ namespace CYTEVIO.DataTypes
     public class CountdownTick
     {
         [JsonProperty("t")]
-        public int TimeLeftMs { get; set; }
+        public int TimeLeftSec { get; set; }
 
         [JsonProperty("p")]
         public int Points { get; set; }
