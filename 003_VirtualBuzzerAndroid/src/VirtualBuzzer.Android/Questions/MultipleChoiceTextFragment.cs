@@ -58,12 +58,12 @@ namespace VirtualBuzzer.Android.Questions
 
         protected override void AddAnswerViews()
         {
-            AddButton(2131362009, KeypadKey.KeyA, 2131362175, 2131362337, 2131362338);
-            AddButton(2131362013, KeypadKey.KeyB, 2131362178, 2131362344, 2131362345);
-            AddButton(2131362012, KeypadKey.KeyC, 2131362177, 2131362342, 2131362343);
-            AddButton(2131362007, KeypadKey.KeyD, 2131362174, 2131362335, 2131362336);
-            AddButton(2131362006, KeypadKey.KeyE, 2131362173, 2131362333, 2131362334);
-            AddButton(2131362011, KeypadKey.KeyF, 2131362176, 2131362340, 2131362341);
+            AddButton(Resource.Id.answer_button_one, KeypadKey.KeyA, Resource.Id.answer_state_one, Resource.Id.answer_order_one, Resource.Id.answer_correct_order_one);
+            AddButton(Resource.Id.answer_button_two, KeypadKey.KeyB, Resource.Id.answer_state_two, Resource.Id.answer_order_two, Resource.Id.answer_correct_order_two);
+            AddButton(Resource.Id.answer_button_three, KeypadKey.KeyC, Resource.Id.answer_state_three, Resource.Id.answer_order_three, Resource.Id.answer_correct_order_three);
+            AddButton(Resource.Id.answer_button_four, KeypadKey.KeyD, Resource.Id.answer_state_four, Resource.Id.answer_order_four, Resource.Id.answer_correct_order_four);
+            AddButton(Resource.Id.answer_button_five, KeypadKey.KeyE, Resource.Id.answer_state_five, Resource.Id.answer_order_five, Resource.Id.answer_correct_order_five);
+            AddButton(Resource.Id.answer_button_six, KeypadKey.KeyF, Resource.Id.answer_state_six, Resource.Id.answer_order_six, Resource.Id.answer_correct_order_six);
         }
 
         private void AddButton(int resourceId, KeypadKey code, int rightAnswerId, int orderId, int correctOrderId)
