@@ -81,7 +81,7 @@ namespace VirtualBuzzer.Android
 
         public override void ShowMessage(string message)
         {
-            if ((int)Build.VERSION.SdkInt >= 26)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.O)
                 Runner.RunWithLogOnUIThread(MainActivity.Current, () => { Toast.MakeText(MainActivity.Current, message, ToastLength.Short).Show(); });
             else
             {

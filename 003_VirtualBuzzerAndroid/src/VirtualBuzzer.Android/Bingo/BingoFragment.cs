@@ -497,7 +497,7 @@ namespace VirtualBuzzer.Android.Bingo
         private void LoadCardUI(BingoCard card, int patternIndex = 0)
         {
             var cellIndex = 0;
-            var supportsBreakText = (int)Build.VERSION.SdkInt >= 23;
+            var supportsBreakText = Build.VERSION.SdkInt >= BuildVersionCodes.M;
             foreach (var cell in card.Cells)
             {
                 try
@@ -615,7 +615,7 @@ namespace VirtualBuzzer.Android.Bingo
                     var minSize = Resources.GetDimension(Resource.Dimension.bingo_crossword_minTextSize) / scaledDensity;
 
                     // for API 26 and higher only
-                    if ((int)Build.VERSION.SdkInt >= 26)
+                    if (Build.VERSION.SdkInt >= BuildVersionCodes.O)
                     {
                         _questionTextView.SetAutoSizeTextTypeUniformWithConfiguration(10, 40, 2, 2);
                         foreach (var tb in _textCells) { tb.SetAutoSizeTextTypeUniformWithConfiguration((int)minSize, (int)maxSize, 2, 2); }
@@ -636,7 +636,7 @@ namespace VirtualBuzzer.Android.Bingo
 
                 // game card has text "PRO " + LITE KEYPAD + " in center of card
                 // must adjust to fit UI
-                if ((int)Build.VERSION.SdkInt >= 26)
+                if (Build.VERSION.SdkInt >= BuildVersionCodes.O)
                 {
                     float scaledDensity = Resources.DisplayMetrics.Density;
                     var maxSize = Resources.GetDimension(Resource.Dimension.bingo_maxTextSize) / scaledDensity;
