@@ -58,7 +58,7 @@ namespace VirtualBuzzer.Android.Questions
                 }
             };
 
-            _imm = (InputMethodManager)Activity.GetSystemService("input_method");
+            _imm = (InputMethodManager)Activity.GetSystemService(global::Android.Content.Context.InputMethodService);
 
             if (_savedInstance != null && _savedInstance.ContainsKey(GetType().Name))
             {
@@ -311,7 +311,7 @@ namespace VirtualBuzzer.Android.Questions
                                 .SetAlign(1)
                                 .SetTextSize(32)
                                 .SetElevation(2)
-                                .SetGravity(0)
+                                .SetGravity(ToolTip.GravityCenter)
                                 .SetBackgroundColor(ColorHelper.CorrectColor.ToAndroidColor())
                                 .SetOffsetY(-anchorView.Height / 3)
                                 .SetOffsetX(anchorView.Width / 15);

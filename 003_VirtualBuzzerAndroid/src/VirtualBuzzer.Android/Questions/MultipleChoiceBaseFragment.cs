@@ -263,7 +263,7 @@ namespace VirtualBuzzer.Android.Questions
             _revealed = _initRevealed;
             _initRevealed = false;
 
-            _keyCode = 0;
+            _keyCode = KeypadKey.KeyUnknown;
 
             (_clearButton.Parent as global::Android.Views.View).Visibility = (_isOrdered || _isMultiResponse) ? ViewStates.Visible : ViewStates.Gone;
 
