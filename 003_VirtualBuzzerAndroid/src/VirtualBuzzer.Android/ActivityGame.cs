@@ -359,7 +359,7 @@ namespace VirtualBuzzer.Android
                 {
                     try
                     {
-                        var fields = ((Java.Lang.Object)popup).Class.GetDeclaredFields();
+                        var fields = popup.Class.GetDeclaredFields();
                         foreach (var field in fields)
                         {
                             if (field.Name == "mPopup")
@@ -925,7 +925,7 @@ namespace VirtualBuzzer.Android
                 _questionPoints.SetTextColor(theme.ThemeTextColor.ToAndroidColor());
 
                 _themeBar.SetBackgroundColor(theme.ThemeBackgroundColor.ToAndroidColor());
-                ((global::Android.Graphics.Drawables.GradientDrawable)_circleTheme.Background!).SetColor((int)theme.ThemeBackgroundColor.ToAndroidColor());
+                ((global::Android.Graphics.Drawables.GradientDrawable)_circleTheme.Background!).SetColor(theme.ThemeBackgroundColor.ToAndroidColor());
                 _countdown.SetTextColor(theme.ThemeBackgroundColor.ToAndroidColor());
                 _question.SetTextColor(theme.QuestionTextColor.ToAndroidColor());
                 _questionOverlay.SetTextColor(theme.QuestionTextColor.ToAndroidColor());

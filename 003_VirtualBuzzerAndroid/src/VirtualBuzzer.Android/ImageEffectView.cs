@@ -456,11 +456,11 @@ namespace VirtualBuzzer.Android
     private float CalculateCurrentValue(float from, float to, float startLevel, float time, int timespan, bool exponential = false)
     {
       float current;
-      float percent = (float)(time / timespan);
+      float percent = time / timespan;
       if (from < to)
       {
-        float maxDelta = (float)from;
-        if (exponential == false) current = maxDelta + (float)to * percent;
+        float maxDelta = from;
+        if (exponential == false) current = maxDelta + to * percent;
         else
         {
           double realBase = NthRoot(to, timespan / 1000);
@@ -470,7 +470,7 @@ namespace VirtualBuzzer.Android
       }
       else if (to < from)
       {
-        current = (float)from - (((float)from - (float)to) * percent);
+        current = from - ((from - to) * percent);
       }
       else
       {
@@ -482,7 +482,7 @@ namespace VirtualBuzzer.Android
 
     private double NthRoot(double A, int N)
     {
-      return Math.Pow(A, 1.0 / (double)N);
+      return Math.Pow(A, 1.0 / N);
     }
 
     public void ChangeSpotLightPosition(float progress)

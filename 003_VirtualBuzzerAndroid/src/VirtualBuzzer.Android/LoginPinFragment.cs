@@ -142,7 +142,7 @@ namespace VirtualBuzzer.Android
     {
       try
       {
-        if ((object)_pinTextView != null)
+        if (_pinTextView != null)
         {
           outState.PutString("pin", _pinTextView.Text);
         }

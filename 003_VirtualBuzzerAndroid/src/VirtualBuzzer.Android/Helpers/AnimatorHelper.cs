@@ -101,7 +101,7 @@ namespace VirtualBuzzer.Android.Helper
 
         public static Point GetDisplaySize()
         {
-            var display = ((Activity)MainActivity.Current).WindowManager.DefaultDisplay;
+            var display = MainActivity.Current.WindowManager.DefaultDisplay;
             var result = new Point();
             display.GetSize(result);
             return result;
@@ -109,7 +109,7 @@ namespace VirtualBuzzer.Android.Helper
 
         public static Point GetDisplayDipSize()
         {
-            var display = ((Activity)MainActivity.Current).WindowManager.DefaultDisplay;
+            var display = MainActivity.Current.WindowManager.DefaultDisplay;
             var point = new Point();
             display.GetSize(point);  
             var displayMetrics = new DisplayMetrics();

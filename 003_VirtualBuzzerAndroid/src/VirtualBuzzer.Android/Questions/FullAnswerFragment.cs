@@ -121,7 +121,7 @@ namespace VirtualBuzzer.Android.Questions
 
         void DismissKeyboard()
         {
-            var view = ((Activity)Activity)?.CurrentFocus;
+            var view = Activity?.CurrentFocus;
             if (view != null)
             {
                 _imm.HideSoftInputFromWindow(view.WindowToken, 0);

@@ -58,9 +58,9 @@ namespace VirtualBuzzer.Android.Questions
 				DeviceBranding branding = GameActivity.Game.Protocol.Branding;
 
 				_scoreView.Background.SetColorFilter(BlendModeColorFilterCompat.CreateBlendModeColorFilterCompat(
-					(int) branding.ThemeBackgroundColor.ToAndroidColor(), BlendModeCompat.SrcAtop));
+					branding.ThemeBackgroundColor.ToAndroidColor(), BlendModeCompat.SrcAtop));
 				_rankView.Background.SetColorFilter(BlendModeColorFilterCompat.CreateBlendModeColorFilterCompat(
-					(int) branding.ThemeBackgroundColor.ToAndroidColor(), BlendModeCompat.SrcAtop));
+					branding.ThemeBackgroundColor.ToAndroidColor(), BlendModeCompat.SrcAtop));
 
 				var rankLabel = View.FindViewById<global::Android.Widget.TextView>(Resource.Id.rank_label);
 
