@@ -64,6 +64,8 @@ namespace VirtualBuzzer.Tests
             using var app = Joined(true);
             app.Send("ShowResponseChart {\"ResponseCountPerAnswer\":[3,1],\"Labels\":null}");
             app.WaitScreen("chart A 3, B 1");
+            app.Send("ShowResponseChart {\"ResponseCountPerAnswer\":[1,1,1,1,1,1,2]}");
+            app.WaitScreen("chart A 1, B 1, C 1, D 1, E 1, F 1, G 2");
             app.Send("HideResponseChart");
             WaitGone(app, "chart_view");
             app.WaitScreen("question TextView \"Who?\"", "buzzer_image");

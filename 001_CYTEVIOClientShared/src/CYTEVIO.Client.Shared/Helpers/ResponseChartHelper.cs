@@ -15,6 +15,7 @@ namespace CYTEVIO.Client.Shared.Helpers
         private Chart _chart;
         Timer _timer;
         ResponseSummary _responseSummary;
+        readonly object _updateGuard = new object();
 
         private int _percent;
 
@@ -34,23 +35,29 @@ namespace CYTEVIO.Client.Shared.Helpers
 
         public void StopUpdating()
         {
-            _responseSummary = null;
-            _timer?.Change(-1, -1);
+            lock (_updateGuard)
+            {
+                _responseSummary = null;
+                _timer?.Change(-1, -1);
+            }
         }
 
         public void StartUpdating(ResponseSummary responseSummary, int startPercentage = 0)
         {
-            _responseSummary = responseSummary;
-            if (_responseSummary == null)
+            lock (_updateGuard)
             {
-                return;
-            }
+                _responseSummary = responseSummary;
+                if (_responseSummary == null)
+                {
+                    return;
+                }
 
-            if (_chart == null)
-            {
-                CreateChart();
+                if (_chart == null)
+                {
+                    CreateChart();
+                }
+                InitializeTimer(startPercentage);
             }
-            InitializeTimer(startPercentage);
         }
 
         private void CreateChart()
@@ -71,45 +78,48 @@ namespace CYTEVIO.Client.Shared.Helpers
 
         void OnTimerAdvanced(object state)
         {
-            if (_responseSummary == null || _chart == null)
+            lock (_updateGuard)
             {
-                return;
-            }
-
-            try
-            {
-                var entries = new List<Entry>();
-                var colors = ColorScheme.ButtonScheme;
-                for (int i = 0; i < _responseSummary.ResponseCountPerAnswer.Length; i++)
+                if (_responseSummary == null || _chart == null)
                 {
-                    int value = _percent * _responseSummary.ResponseCountPerAnswer[i];
-                    string label = (_responseSummary.Labels != null && i < _responseSummary.Labels.Length && !string.IsNullOrEmpty(_responseSummary.Labels[i])) ? _responseSummary.Labels[i] : Convert.ToChar(65 + i).ToString();
-                    Entry entry = new Entry(value)
+                    return;
+                }
+
+                try
+                {
+                    var entries = new List<Entry>();
+                    var colors = ColorScheme.ButtonScheme;
+                    for (int i = 0; i < _responseSummary.ResponseCountPerAnswer.Length; i++)
                     {
-                        Label = label,
-                        ValueLabel = (value / 100).ToString(),
-                        Color = label == "-" ? SKColors.LightGray : new SKColor(colors[i].R, colors[i].G, colors[i].B)
-                    };
-                    entries.Add(entry);
-                }
-                if (_responseSummary.ResponseCountPerAnswer.Length > 0)
-                {
-                    _chart.MaxValue = (float)(Math.Ceiling((_responseSummary.ResponseCountPerAnswer.Max() + 4) / 5.0) * 5 * 100);
-                }
-                _chart.Entries = entries.ToArray();
+                        int value = _percent * _responseSummary.ResponseCountPerAnswer[i];
+                        string label = (_responseSummary.Labels != null && i < _responseSummary.Labels.Length && !string.IsNullOrEmpty(_responseSummary.Labels[i])) ? _responseSummary.Labels[i] : Convert.ToChar(65 + i).ToString();
+                        Entry entry = new Entry(value)
+                        {
+                            Label = label,
+                            ValueLabel = (value / 100).ToString(),
+                            Color = label == "-" ? SKColors.LightGray : new SKColor(colors[i % colors.Length].R, colors[i % colors.Length].G, colors[i % colors.Length].B)
+                        };
+                        entries.Add(entry);
+                    }
+                    if (_responseSummary.ResponseCountPerAnswer.Length > 0)
+                    {
+                        _chart.MaxValue = (float)(Math.Ceiling((_responseSummary.ResponseCountPerAnswer.Max() + 4) / 5.0) * 5 * 100);
+                    }
+                    _chart.Entries = entries.ToArray();
 
-                OnChartUpdated();
+                    OnChartUpdated();
 
-                _percent++;
-                if (_percent > 100)
+                    _percent++;
+                    if (_percent > 100)
+                    {
+                        _timer.Change(-1, -1);
+                        _percent = 100;
+                    }
+                }
+                catch
                 {
                     _timer.Change(-1, -1);
-                    _percent = 100;
                 }
-            }
-            catch
-            {
-                _timer.Change(-1, -1);
             }
         }
 
