@@ -114,6 +114,26 @@ namespace VirtualBuzzer.Tests
         }
 
         [Fact]
+        public void Bingo_card_that_cannot_be_read_leaves_no_temporary_file()
+        {
+            var files = Directory.CreateTempSubdirectory("vb-card").FullName;
+            File.WriteAllText(Path.Combine(files, "card.json"), "not a card");
+            var temp = Environment.GetEnvironmentVariable("TMPDIR");
+            Environment.SetEnvironmentVariable("TMPDIR", Directory.CreateDirectory(Path.Combine(files, "temp")).FullName);
+            try
+            {
+                var protocol = new KeypadProtocol { Url = new Uri(files).AbsoluteUri };
+                Assert.ThrowsAsync<Exception>(() => protocol.GetBingoCard("card.json")).Wait();
+                Assert.Empty(Directory.GetFiles(Path.Combine(files, "temp")));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("TMPDIR", temp);
+                Directory.Delete(files, true);
+            }
+        }
+
+        [Fact]
         public void Bingo_patterns_cover_the_card()
         {
             var lines = BingoCard.BingoCellsFromPattern(BingoCard.BingoPattern.OneLine);

@@ -475,11 +475,12 @@ namespace CYTEVIO.Client.Shared
             int retries = 3;
             while (true)
             {
+                string tempFile = null;
                 try
                 {
                     using (var client = new WebClient())
                     {
-                        string tempFile = Path.GetTempFileName();
+                        tempFile = Path.GetTempFileName();
                         string url = Url + "/" + cardUrl;
                         await client.DownloadFileTaskAsync(url, tempFile);
                         if (File.Exists(tempFile))
@@ -493,6 +494,10 @@ namespace CYTEVIO.Client.Shared
                 }
                 catch (Exception ex)
                 {
+                    if (tempFile != null)
+                    {
+                        File.Delete(tempFile);
+                    }
                     if (--retries > 0)
                     {
                         Thread.Sleep(500);
@@ -867,7 +872,10 @@ namespace CYTEVIO.Client.Shared
                             }
                         }
                     }
-                    catch { }
+                    catch (Exception exc)
+                    {
+                        FireOnError(exc);
+                    }
                 });
             }
         }
