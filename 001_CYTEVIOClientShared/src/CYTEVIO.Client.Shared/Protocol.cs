@@ -334,6 +334,10 @@ namespace CYTEVIO.Client.Shared
                 CheckQuestionIntegrity(questionSummary);
 
                 LoadQuestionDone(questionSummary);
+                lock (_loadingGuard)
+                {
+                    _isLoading = false;
+                }
                 if (_wasLoading == true)
                 {
                     OnBeginQuestion?.Invoke(CurrentQuestion);
@@ -364,13 +368,16 @@ namespace CYTEVIO.Client.Shared
         {
             try
             {
-                if (_isLoading == true)
+                lock (_loadingGuard)
                 {
-                    _wasLoading = true;
-                }
-                else
-                {
-                    OnBeginQuestion?.Invoke(CurrentQuestion);
+                    if (_isLoading == true)
+                    {
+                        _wasLoading = true;
+                    }
+                    else
+                    {
+                        OnBeginQuestion?.Invoke(CurrentQuestion);
+                    }
                 }
             }
             catch (Exception exc)
@@ -467,6 +474,7 @@ namespace CYTEVIO.Client.Shared
         #endregion Nested Types
 
         private object _reconnectGuard = new object();
+        private object _loadingGuard = new object();
         protected HubConnection _connection;
         protected IHubProxy _keypadHub;
         protected bool _registered;

@@ -31,7 +31,7 @@ namespace CYTEVIO.Client.Shared
         {
             StopSearch();
             var search = _search = new CancellationTokenSource();
-            Task.Run(() => Search(search.Token));
+            Task.Run(() => Search(search));
         }
 
         public void StopSearch()
@@ -46,8 +46,9 @@ namespace CYTEVIO.Client.Shared
             ConnectServerUrl = string.Empty;
         }
 
-        private async Task Search(CancellationToken token)
+        private async Task Search(CancellationTokenSource search)
         {
+            var token = search.Token;
             try
             {
                 var url = ConnectServerUrl;
@@ -85,10 +86,7 @@ namespace CYTEVIO.Client.Shared
             }
             finally
             {
-                if (!token.IsCancellationRequested)
-                {
-                    _search = null;
-                }
+                Interlocked.CompareExchange(ref _search, null, search);
             }
         }
     }
