@@ -77,6 +77,9 @@ namespace VirtualBuzzer.Tests
             app.JoinByPin();
             card = app.WaitScreen("v_a1 ImageView image", "v_b1 ImageView image").Split("== GameActivity").Last();
             Assert.DoesNotContain("v_e1", card);
+            // a bingo question begun while the scores show brings the card back
+            app.Send("ShowIntermediateScore 2 30 5 3");
+            app.WaitScreen("rank_value");
             app.Send("LoadQuestion {\"id\":\"22222222-2222-2222-2222-222222222222\",\"qt\":\"Where is the Eiffel tower?\",\"ib\":true}");
             app.Send("BeginQuestion \"22222222-2222-2222-2222-222222222222\"");
             app.WaitScreen("tv_question TextView \"Where is the Eiffel tower?\"");

@@ -674,6 +674,7 @@ namespace VirtualBuzzer.Android
                 rememberTimeLeftInSeconds = questionSummary.CountdownTime;
 
                 _tappedToAnswer = false;
+                var scoreWasActive = _isScoreActive;
                 _isScoreActive = false; //question begins, no more scores 
 
                 if (questionSummary.IsBingo == false)
@@ -700,7 +701,7 @@ namespace VirtualBuzzer.Android
                 }
                 else
                 {
-                    if (_isScoreActive)
+                    if (scoreWasActive)
                     {
                         HideFullscreenContent();
                     }
