@@ -191,6 +191,17 @@ namespace VirtualBuzzer.Tests
         }
 
         [Fact]
+        public void L6_the_search_goes_on_after_a_system_dialog_paused_the_login_screen()
+        {
+            using var app = new AppSession(new QuizServerOptions { Announce = null });
+            app.Do("wait 600");
+            app.Device.PauseAndResume();
+            using var server = new QuizServer(new QuizServerOptions { Port = 0 });
+            server.Start();
+            app.WaitScreen(WifiFound, "toast: A quiz was found on your WiFi network");
+        }
+
+        [Fact]
         public void L7_menu_settings_are_kept_and_the_pages_open()
         {
             using var app = new AppSession();

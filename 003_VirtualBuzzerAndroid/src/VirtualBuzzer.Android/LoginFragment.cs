@@ -156,7 +156,7 @@ namespace VirtualBuzzer.Android
 			return true;
 		}
 
-		public override void OnStart()
+		public override void OnResume()
 		{
 			if (Connectivity.ConnectionProfiles.Contains(ConnectionProfile.WiFi))
 			{
@@ -170,7 +170,7 @@ namespace VirtualBuzzer.Android
 				Toast.MakeText(Activity, Resources.GetString(Resource.String.Please_Connect_Wifi), ToastLength.Long).Show();
 				WifiButton.Enabled = false;
 			}
-			base.OnStart();
+			base.OnResume();
 		}
 
 		private void Connectivity_ConnectivityChanged(object sender, ConnectivityChangedEventArgs e)

@@ -269,6 +269,14 @@ namespace Android.StandIn
 			return "ok";
 		});
 
+		// A window of another app over the top activity (a system dialog), then closed: pauses and resumes it, without stopping it.
+		public void PauseAndResume() => UiThread.Invoke(() =>
+		{
+			var a = activities.Last();
+			a.PerformPause();
+			a.PerformResume();
+		});
+
 		public string Rotate() => UiThread.Invoke(() =>
 		{
 			var a = activities.Last();
