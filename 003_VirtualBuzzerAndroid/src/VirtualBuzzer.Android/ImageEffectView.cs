@@ -79,6 +79,10 @@ namespace VirtualBuzzer.Android
     {
       if (_firstFrame)
       {
+        GL.DeleteProgram(_program);
+        GL.DeleteTextures(1, ref _texture);
+        GL.DeleteTextures(1, ref _helperTexture);
+
         // removing the layout background
         SetBackgroundResource(0);
 
@@ -163,6 +167,8 @@ namespace VirtualBuzzer.Android
         GL.BindAttribLocation(_program, 1, "vTexCoord");
 
         GL.LinkProgram(_program);
+        GL.DeleteShader(vertex);
+        GL.DeleteShader(fragment);
         int linked;
         GL.GetProgram(_program, ProgramParameter.LinkStatus, out linked);
         if (linked == 0)

@@ -87,6 +87,7 @@ namespace OpenTK.Graphics.ES20
 		public static void Uniform2(int location, Vector2 vector) { }
 		public static void ActiveTexture(TextureUnit texture) { }
 		public static void GenTextures(int n, out uint textures) => textures = 1;
+		public static void DeleteTextures(int n, ref uint textures) { }
 		public static void BindTexture(TextureTarget target, uint texture) { }
 		public static void TexParameter(TextureTarget target, TextureParameterName pname, int param) { }
 		public static void TexImage2D(TextureTarget target, int level, PixelInternalFormat internalformat, int width, int height, int border, PixelFormat format, PixelType type, IntPtr pixels) { }
