@@ -123,6 +123,7 @@ namespace VirtualBuzzer.Android
               _helperTexture = LoadTexture();
 
               GL.ActiveTexture(TextureUnit.Texture0);
+              _bitmap.Dispose();
               _bitmap = originalBitmap;
             }
             fragmentShader = Shader.SpotLightShader;
@@ -138,6 +139,7 @@ namespace VirtualBuzzer.Android
               _helperTexture = LoadTexture();
 
               GL.ActiveTexture(TextureUnit.Texture0);
+              _bitmap.Dispose();
               _bitmap = originalBitmap;
             }
             fragmentShader = Shader.PuzzleShader;
