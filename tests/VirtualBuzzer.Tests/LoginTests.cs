@@ -213,6 +213,12 @@ namespace VirtualBuzzer.Tests
             app.Restart();
             app.Do("menu nav_settings");
             app.WaitScreen("CheckBoxKeepScreenOn CheckBox [ ]", "CheckBoxForcePortrait CheckBox [x]", "CheckBoxSoundEffects CheckBox [ ]");
+            // back with the drawer open closes the drawer first
+            var drawer = UiThread.Invoke(() => Device.Current.TopActivity.FindViewById<AndroidX.DrawerLayout.Widget.DrawerLayout>(Resource.Id.drawer_layout));
+            UiThread.Invoke(() => drawer.OpenDrawer((int)global::Android.Views.GravityFlags.Start));
+            app.Do("back");
+            Assert.Contains("CheckBoxKeepScreenOn", app.Screen());
+            Assert.False(UiThread.Invoke(() => drawer.IsDrawerOpen((int)global::Android.Views.GravityFlags.Start)));
             app.Do("back");
             app.JoinByPin();
             app.Do("rotate");

@@ -153,7 +153,7 @@ namespace VirtualBuzzer.Android
 			{
 				SupportFragmentManager.PopBackStack();
 			}
-			else if (currentFragment != _login)
+			else if (currentFragment != _login && !drawer.IsDrawerOpen((int)GravityFlags.Start))
 			{
 				ChangeToFragment(_login);
 			}

@@ -49,6 +49,7 @@ namespace AndroidX.DrawerLayout.Widget
 		public bool Open { get; internal set; }
 		public void AddDrawerListener(IDrawerListener listener) { }
 		public bool IsDrawerOpen(int gravity) => Open;
+		public void OpenDrawer(int gravity) => Open = true;
 		public void CloseDrawer(int gravity) => Open = false;
 
 		public interface IDrawerListener : Android.Runtime.IJavaObject { }
