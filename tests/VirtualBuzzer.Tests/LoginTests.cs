@@ -156,6 +156,22 @@ namespace VirtualBuzzer.Tests
         }
 
         [Fact]
+        public void L5_a_join_from_the_ticket_dialog_that_cannot_connect_says_why()
+        {
+            using var app = new AppSession(new QuizServerOptions { Tickets = ["T1"] });
+            app.Do("type EditText_Playername Bob");
+            app.Do("tap ButtonPin");
+            app.Do("type pincode 12345");
+            app.Do("tap login");
+            app.WaitScreen("connectButton Button \"Join\" disabled");
+            app.Server.Dispose();
+            app.Do("type ticketEditText T1");
+            app.Do("tap connectButton");
+            app.WaitScreen("toast: Could not connect to the quiz: ");
+            app.Server.Start();
+        }
+
+        [Fact]
         public void L6_join_over_wifi_by_the_announcement_or_the_hidden_ip_field()
         {
             // Made before the app, so that it goes after the app: a connection left reconnecting would drop a later test's game.

@@ -152,11 +152,12 @@ namespace VirtualBuzzer.Android
                         await Connect(url, pin, name, null, ticket, group);
                         dialog.Dismiss();
                     }
-                    catch
+                    catch (Exception exc)
                     {
                         try { dialog.Dismiss(); } catch { }
                         ResetConnectingFlag();
-                        ShowMessage(MainActivity.Current.Resources.GetString(Resource.String.invalid_server_settings));
+                        Logger.LogException(exc);
+                        ShowLocalizedMessage(MessageType.MsgFailedToConnect, GetAllMessages(exc));
                     }
                 };
 
