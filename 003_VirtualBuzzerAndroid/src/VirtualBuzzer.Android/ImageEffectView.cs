@@ -420,6 +420,7 @@ namespace VirtualBuzzer.Android
     {
       _viewportHeight = Height;
       _viewportWidth = Width;
+      _vertices = null;
 
       MakeCurrent();
     }
