@@ -301,7 +301,7 @@ namespace VirtualBuzzer.Android
         };
       }
 
-      GL.ClearColor(1, 1, 1, 1);
+      GL.ClearColor(ClearColor);
       GL.Clear(ClearBufferMask.ColorBufferBit);
       GL.Viewport(0, 0, _viewportWidth, _viewportHeight);
       GL.UseProgram(_program);
