@@ -99,7 +99,7 @@ namespace VirtualBuzzer.Dialogs
             }
 
             _timeout--;
-            Activity.RunOnUiThread(() => { _countdownView.Text = _timeout.ToString(); });
+            Activity?.RunOnUiThread(() => { _countdownView.Text = _timeout.ToString(); });
 
             if (_timeout == 0)
             {   // Stop the timer and dismiss the dialog
