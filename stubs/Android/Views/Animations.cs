@@ -14,6 +14,7 @@ namespace Android.Views
 		readonly List<Action> pending = new List<Action>();
 		Java.Lang.IRunnable endAction;
 		long duration = 300;
+		long delay;
 		bool scheduled;
 
 		internal ViewPropertyAnimator(View view) { this.view = view; }
@@ -34,6 +35,7 @@ namespace Android.Views
 		public ViewPropertyAnimator ScaleY(float value) => Target((v, x) => v.ScaleY = x, value);
 		public ViewPropertyAnimator RotationY(float value) => Target((v, x) => v.RotationY = x, value);
 		public ViewPropertyAnimator SetDuration(long value) { duration = value; return this; }
+		public ViewPropertyAnimator SetStartDelay(long value) { delay = value; return this; }
 		public ViewPropertyAnimator SetInterpolator(ITimeInterpolator value) => this;
 		public ViewPropertyAnimator WithEndAction(Java.Lang.IRunnable runnable) { endAction = runnable; return this; }
 
@@ -53,7 +55,7 @@ namespace Android.Views
 				end?.Run();
 			};
 			pending.Add(finish);
-			UiThread.Post(finish, duration);
+			UiThread.Post(finish, delay + duration);
 		}
 
 		public void Cancel()

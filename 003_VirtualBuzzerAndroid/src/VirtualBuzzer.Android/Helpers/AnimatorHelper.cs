@@ -132,7 +132,7 @@ namespace VirtualBuzzer.Android.Helper
             view.ScaleY = 1;
             view.Alpha = 1;
 
-            return view.Animate().ScaleX(endScale).ScaleY(endScale).Alpha(0).SetDuration(durationMs);
+            return view.Animate().ScaleX(endScale).ScaleY(endScale).Alpha(0).SetDuration(durationMs).SetStartDelay(delayMs);
         }
 
         public static ViewPropertyAnimator FadeAndZoomIn(this View view, int durationMs = 425, float startScale = 5)
