@@ -204,7 +204,7 @@ namespace VirtualBuzzer.Android.Questions
 		{
 			if (View != null)
 			{
-				AnimatorHelper.SlideIn(View, 500, delayMs: 0);
+				AnimatorHelper.SlideIn(View, 500, delayMs: delayMs);
 			}
 		}
 
