@@ -66,7 +66,7 @@ namespace VirtualBuzzer.Android.Questions
         {
             if (_bannerImage != null && _bannerImage.Visibility != ViewStates.Gone)
             {
-                AnimatorHelper.SlideIn(_bannerImage, 500, 0);
+                AnimatorHelper.SlideIn(_bannerImage, 500, delayMs);
             }
         }
 
