@@ -156,6 +156,22 @@ namespace VirtualBuzzer.Tests
         }
 
         [Fact]
+        public void L5_a_join_from_the_ticket_dialog_that_cannot_connect_says_why()
+        {
+            using var app = new AppSession(new QuizServerOptions { Tickets = ["T1"] });
+            app.Do("type EditText_Playername Bob");
+            app.Do("tap ButtonPin");
+            app.Do("type pincode 12345");
+            app.Do("tap login");
+            app.WaitScreen("connectButton Button \"Join\" disabled");
+            app.Server.Dispose();
+            app.Do("type ticketEditText T1");
+            app.Do("tap connectButton");
+            app.WaitScreen("toast: Could not connect to the quiz: ");
+            app.Server.Start();
+        }
+
+        [Fact]
         public void L6_join_over_wifi_by_the_announcement_or_the_hidden_ip_field()
         {
             // Made before the app, so that it goes after the app: a connection left reconnecting would drop a later test's game.
@@ -191,6 +207,17 @@ namespace VirtualBuzzer.Tests
         }
 
         [Fact]
+        public void L6_the_search_goes_on_after_a_system_dialog_paused_the_login_screen()
+        {
+            using var app = new AppSession(new QuizServerOptions { Announce = null });
+            app.Do("wait 600");
+            app.Device.PauseAndResume();
+            using var server = new QuizServer(new QuizServerOptions { Port = 0 });
+            server.Start();
+            app.WaitScreen(WifiFound, "toast: A quiz was found on your WiFi network");
+        }
+
+        [Fact]
         public void L7_menu_settings_are_kept_and_the_pages_open()
         {
             using var app = new AppSession();
@@ -202,6 +229,12 @@ namespace VirtualBuzzer.Tests
             app.Restart();
             app.Do("menu nav_settings");
             app.WaitScreen("CheckBoxKeepScreenOn CheckBox [ ]", "CheckBoxForcePortrait CheckBox [x]", "CheckBoxSoundEffects CheckBox [ ]");
+            // back with the drawer open closes the drawer first
+            var drawer = UiThread.Invoke(() => Device.Current.TopActivity.FindViewById<AndroidX.DrawerLayout.Widget.DrawerLayout>(Resource.Id.drawer_layout));
+            UiThread.Invoke(() => drawer.OpenDrawer((int)global::Android.Views.GravityFlags.Start));
+            app.Do("back");
+            Assert.Contains("CheckBoxKeepScreenOn", app.Screen());
+            Assert.False(UiThread.Invoke(() => drawer.IsDrawerOpen((int)global::Android.Views.GravityFlags.Start)));
             app.Do("back");
             app.JoinByPin();
             app.Do("rotate");

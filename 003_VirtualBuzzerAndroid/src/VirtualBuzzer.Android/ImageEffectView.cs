@@ -79,6 +79,10 @@ namespace VirtualBuzzer.Android
     {
       if (_firstFrame)
       {
+        GL.DeleteProgram(_program);
+        GL.DeleteTextures(1, ref _texture);
+        GL.DeleteTextures(1, ref _helperTexture);
+
         // removing the layout background
         SetBackgroundResource(0);
 
@@ -119,6 +123,7 @@ namespace VirtualBuzzer.Android
               _helperTexture = LoadTexture();
 
               GL.ActiveTexture(TextureUnit.Texture0);
+              _bitmap.Dispose();
               _bitmap = originalBitmap;
             }
             fragmentShader = Shader.SpotLightShader;
@@ -134,6 +139,7 @@ namespace VirtualBuzzer.Android
               _helperTexture = LoadTexture();
 
               GL.ActiveTexture(TextureUnit.Texture0);
+              _bitmap.Dispose();
               _bitmap = originalBitmap;
             }
             fragmentShader = Shader.PuzzleShader;
@@ -163,6 +169,8 @@ namespace VirtualBuzzer.Android
         GL.BindAttribLocation(_program, 1, "vTexCoord");
 
         GL.LinkProgram(_program);
+        GL.DeleteShader(vertex);
+        GL.DeleteShader(fragment);
         int linked;
         GL.GetProgram(_program, ProgramParameter.LinkStatus, out linked);
         if (linked == 0)
@@ -293,7 +301,7 @@ namespace VirtualBuzzer.Android
         };
       }
 
-      GL.ClearColor(1, 1, 1, 1);
+      GL.ClearColor(ClearColor);
       GL.Clear(ClearBufferMask.ColorBufferBit);
       GL.Viewport(0, 0, _viewportWidth, _viewportHeight);
       GL.UseProgram(_program);
@@ -412,6 +420,7 @@ namespace VirtualBuzzer.Android
     {
       _viewportHeight = Height;
       _viewportWidth = Width;
+      _vertices = null;
 
       MakeCurrent();
     }
