@@ -114,7 +114,7 @@ namespace VirtualBuzzer.Tests
         }
 
         [Fact]
-        public void Bingo_card_that_cannot_be_read_leaves_no_temporary_file()
+        public async System.Threading.Tasks.Task Bingo_card_that_cannot_be_read_leaves_no_temporary_file()
         {
             var files = Directory.CreateTempSubdirectory("vb-card").FullName;
             File.WriteAllText(Path.Combine(files, "card.json"), "not a card");
@@ -123,7 +123,7 @@ namespace VirtualBuzzer.Tests
             try
             {
                 var protocol = new KeypadProtocol { Url = new Uri(files).AbsoluteUri };
-                Assert.ThrowsAsync<Exception>(() => protocol.GetBingoCard("card.json")).Wait();
+                await Assert.ThrowsAsync<Exception>(() => protocol.GetBingoCard("card.json"));
                 Assert.Empty(Directory.GetFiles(Path.Combine(files, "temp")));
             }
             finally
